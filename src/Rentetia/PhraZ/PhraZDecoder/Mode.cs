@@ -1,0 +1,12 @@
+namespace Rentetia.PhraZ.PhraZDecoder
+{
+    /// <summary>
+    /// Chooses whether the run trains, tests, or only decodes.
+    /// </summary>
+    public enum Mode
+    {
+        TRAIN,
+        TEST,
+        DECODE,
+    }
+}

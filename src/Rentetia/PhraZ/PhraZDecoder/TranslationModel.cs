@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Collections.Generic;
+using Rentetia.PhraZ.RUBIN;
+
+namespace Rentetia.PhraZ.PhraZDecoder
+{
+	/// <summary>
+	/// Translation Model Class Implementation
+	/// </summary>
+	public class TranslationModel
+	{
+		/// <summary>
+		/// Entries in a binary rule value are separated by "||"; each entry holds target and scores
+		/// separated by "@@".
+		/// </summary>
+		protected Regex split1 = new Regex(@"\|\|");
+		protected Regex split2 = new Regex(@"@@");
+		/// <summary>
+		/// Fields of an ASCII rule line are source, target and space-separated scores, joined by "
+		/// ||| ".
+		/// </summary>
+		protected static String[] barSep = new String[] { " ||| " };
+		protected static Char[] charSep = new Char[] { ' ' };
+		protected IDictionary<String, IList<TranslationOption>> tOptDict;
+		protected int ID = 0;
+		protected RUBINReader rbReader;
+
+		/// <summary>
+		/// When the reordering config side type is FE, reordering probabilities are keyed by
+		/// "source ||| target" instead of the source alone.
+		/// </summary>
+		private bool isCEKey = LexicalReorderingModelManager.ReoConfig.sT == SideType.FE;
+
+		public TranslationModel(String fn, int ID = 0)
+		{
+			this.ID = ID;
+			tOptDict = new Dictionary<String, IList<TranslationOption>>();
+			if (Model.USE_BIN_RULE)
+				LoadFromDB();
+			else
+				LoadFromASCIIFile(fn);
+		}
+
+		public void LoadFromDB()
+		{
+			rbReader = Model.BIN_RULE_READER[ID];
+		}
+
+		public void LoadFromASCIIFile(String fn)
+		{
+			/* normal rule table loading */
+			StreamReader sr = new StreamReader(new FileStream(fn, FileMode.Open), Model.ENCODING);
+			String line = null;
+			String prev_input = null;
+			IList<TranslationOption> tOptList = null;
+			int count = 0;
+
+			String[] temp;
+			while ((line = sr.ReadLine()) != null)
+			{
+				temp = line.Split(barSep, StringSplitOptions.None);
+				String source = temp[0];
+				String target = temp[1];
+				String fvals = temp[2];
+				// Options for one source are grouped only if their lines are adjacent; a source
+				// reappearing after another makes Add throw on the duplicate key.
+				if (prev_input != source)
+				{
+					tOptList = new List<TranslationOption>();
+					tOptDict.Add(source, tOptList);
+				}
+
+				String[] fields_ = fvals.Split(charSep);
+				// float.Parse uses the current culture, so a decimal-comma locale misreads the
+				// scores.
+				float[] fields = Array.ConvertAll(fields_, x => float.Parse(x));
+				TranslationOption tOpt = new TranslationOption(source, target, this.ID, fields);
+				tOptList.Add(tOpt);
+
+				prev_input = source;
+			}
+			sr.Dispose();
+		}
+
+		public IList<TranslationOption> FindTranslationOptions(String input)
+		{
+			IList<TranslationOption> tOptList = null;
+			// A miss in the in-memory table falls through to the binary reader, which is set only
+			// in binary-rule mode.
+			tOptDict.TryGetValue(input, out tOptList);
+			if (tOptList == null)
+				return FindTranslationOptionsFromDB(input);
+			return tOptList;
+		}
+
+		public IList<TranslationOption> FindTranslationOptionsFromDB(String input)
+		{
+			String res = rbReader.GetValue(input);
+			if (res == null) return null;
+			String[] raw_tOpt = this.split1.Split(res);
+			IList<TranslationOption> tOptList = new List<TranslationOption>();
+			String[] fields;
+			float[] flds;
+			TranslationOption tOpt;
+			foreach (String tOptStr in raw_tOpt)
+			{
+				fields = this.split2.Split(tOptStr);
+				String[] fields1 = fields[1].Split(charSep);
+				flds = Array.ConvertAll(fields1, x => float.Parse(x));
+				tOpt = new TranslationOption(input, fields[0], ID, flds);
+				tOptList.Add(tOpt);
+
+				// Each lookup also registers the entry's scores with the reordering model under
+				// the key chosen above.
+				LexicalReorderingModelManager.SetProb(ID, isCEKey ? input + " ||| " + fields[0] : input, flds);
+			}
+			return tOptList;
+		}
+
+		public void AddMetaTranslationOption(String C)
+		{
+			IList<TranslationOption> tOptList = new List<TranslationOption>();
+			TranslationOption tOpt;
+			tOpt = new MetaTranslationOption(C);
+			tOptList.Add(tOpt);
+			// Adding a meta option for a source already in the table throws on the duplicate key.
+			tOptDict.Add(C, tOptList);
+		}
+	}
+
+}
