@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-using Rentetia.ZLEX;
 using Rentetia.ZLEX.CharSeg;
 
 namespace Rentetia.PhraZ.PhraZDecoder

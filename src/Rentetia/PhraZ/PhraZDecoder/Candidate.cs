@@ -159,6 +159,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         public DevSent(string source)
         {
             this.source = CreateSourceInstance(source);
+            refs = new RefSent(new string[0], 0);
             accCandList = new List<DevCandidate>();
             candDict = new Dictionary<string, DevCandidate>();
         }
@@ -188,7 +189,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         
         /// <summary>
         /// Only the first path becomes bestDecodingCandidate, and the loop breaks right after it.
-        /// refs must be set, otherwise the constructor without refs fails here.
+        /// Plain input has no references, so its match counts stay zero.
         /// </summary>
         public void SetNBestList(HypothesisPathHeap hpHeap)
         {

@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 using Rentetia.Basics;
-using Rentetia.RuBin;
 
 namespace Rentetia.PhraZ.PhraZDecoder
 {
@@ -88,7 +87,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             nodeExp.SetAttribute("End", DateTime.Now.ToString());
 
             root.InsertBefore(nodeExp, root.FirstChild);
-            doc.Save(@"Decode.xml");
+            doc.Save(Model.DECODE_XML_FILE);
         }
 
         #region  Output decoding information here

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Rentetia.Basics.MathUtility;
 
 namespace Rentetia.PhraZ.PhraZDecoder
 {
@@ -621,10 +620,11 @@ namespace Rentetia.PhraZ.PhraZDecoder
                     continue;
                 if (elemList[i].Score < t.Score)
                 {
-                    // The score only rises here, yet Adjust only sifts down, so an item on a min
-                    // layer may stay below an ancestor it now exceeds.
+                    // The score rises, which may move the item up or down: rebuild the heap.
                     elemList[i] = t;
-                    Adjust(t, i);
+                    T[] items = elemList.Take(count).ToArray();
+                    count = 0;
+                    foreach (T item in items) Insert(item);
                 }
                 return;
             }

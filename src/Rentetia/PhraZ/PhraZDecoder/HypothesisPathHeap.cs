@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
-using Rentetia.Basics.IO;
 using System.IO;
 
 namespace Rentetia.PhraZ.PhraZDecoder

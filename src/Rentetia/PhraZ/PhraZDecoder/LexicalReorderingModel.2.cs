@@ -50,7 +50,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             ReoConfig = LexicalReorderingModelManager.ReoConfig;
 
             dGetReordering = ReoConfig.mT == ModelType.MONO ? GetReorderingMONO : ReoConfig.mT == ModelType.MSD ? GetReorderingMSD : ReoConfig.mT == ModelType.MSLR ? (DelegateGetReorderingTypeHandler)GetReorderingMSLR : GetReorderingLR;
-            dGetKey = ReoConfig.sT == SideType.CE ? (DelegateGetKeyHandler)GetCKey : GetCEKey;
+            dGetKey = ReoConfig.sT == SideType.F ? (DelegateGetKeyHandler)GetCKey : GetCEKey;
             // Only a bidirectional model gets an offset: its forward scores sit after the backward
             // half, e.g. FeatCnt 6 gives Offset 3.
             Offset = (ReoConfig.dT == DirectionType.BACKWARD) ? 0 : ((ReoConfig.dT == DirectionType.FORWARD) ? 0 : LexicalReorderingModelManager.FeatCnt / 2);
@@ -324,7 +324,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 cfg.cT = tokens[0].StartsWith("p", StringComparison.CurrentCultureIgnoreCase) ? ConnectType.PHRASE : tokens[0].StartsWith("w", StringComparison.CurrentCultureIgnoreCase) ? ConnectType.WORD : ConnectType.HIERO;
                 cfg.mT = tokens[1].StartsWith("mono", StringComparison.CurrentCultureIgnoreCase) ? ModelType.MONO : tokens[1].StartsWith("lr", StringComparison.CurrentCultureIgnoreCase) ? ModelType.LR : tokens[1].StartsWith("mslr", StringComparison.CurrentCultureIgnoreCase) ? ModelType.MSLR : ModelType.MSD;
                 cfg.dT = tokens[2].StartsWith("back", StringComparison.CurrentCultureIgnoreCase) ? DirectionType.BACKWARD : tokens[2].StartsWith("forward", StringComparison.CurrentCultureIgnoreCase) ? DirectionType.FORWARD : DirectionType.BIDIRECTIONAL;
-                cfg.sT = tokens[3].StartsWith("fe", StringComparison.CurrentCultureIgnoreCase) ? SideType.FE : SideType.CE;
+                cfg.sT = tokens[3].StartsWith("fe", StringComparison.CurrentCultureIgnoreCase) ? SideType.FE : SideType.F;
             }
             catch (IndexOutOfRangeException e)
             {

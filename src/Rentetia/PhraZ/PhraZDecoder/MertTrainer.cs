@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using Rentetia.Basics;
 using System.Xml;
-using Rentetia.RuBin;
 
 namespace Rentetia.PhraZ.PhraZDecoder
 {
@@ -170,7 +169,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             doc.XmlResolver = null;
 
             // A missing or unreadable log starts a fresh document.
-            try { doc.Load("MERT.xml"); }
+            try { doc.Load(Model.MERT_XML_FILE); }
             catch (Exception)
             {
                 doc = new XmlDocument();
@@ -235,7 +234,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
             // Inserted at the front so the next run reads this ID from FirstChild.
             root.InsertBefore(nodeExp, root.FirstChild);
-			doc.Save(@"MERT.xml");
+			doc.Save(Model.MERT_XML_FILE);
 		}
 
         public void MERTInitialSettingCaption(FEATPARAM[] param, ConsoleColor color) {

@@ -1,5 +1,4 @@
 using System;
-using Rentetia.RuBin;
 
 namespace Rentetia.PhraZ.PhraZDecoder
 {

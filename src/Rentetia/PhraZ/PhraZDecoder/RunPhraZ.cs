@@ -3,7 +3,6 @@ using System.Text;
 using Rentetia;
 using Rentetia.Basics;
 using Rentetia.PhraZ;
-using Rentetia.PhraZ.PassTwo;
 
 namespace Rentetia.PhraZ.PhraZDecoder
 {  

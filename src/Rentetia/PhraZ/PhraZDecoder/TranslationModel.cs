@@ -87,10 +87,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
 		public IList<TranslationOption> FindTranslationOptions(String input)
 		{
 			IList<TranslationOption> tOptList = null;
-			// A miss in the in-memory table falls through to the binary reader, which is set only
-			// in binary-rule mode.
+			// A miss in the in-memory table falls through to the binary reader in binary-rule mode.
 			tOptDict.TryGetValue(input, out tOptList);
-			if (tOptList == null)
+			if (tOptList == null && Model.USE_BIN_RULE)
 				return FindTranslationOptionsFromDB(input);
 			return tOptList;
 		}
