@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
 
 namespace PhraZ.Tests
 {
@@ -53,6 +56,49 @@ namespace PhraZ.Tests
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 return (p.ExitCode, output + err.Result);
+            }
+        }
+    
+
+        /// <summary>Starts a service exe of the build under mono-service in dir; returns its lock file.</summary>
+        public static string StartService(string exe, string dir)
+        {
+            string lockFile = Path.Combine(dir, "service.lock");
+            var psi = new ProcessStartInfo("mono-service", "-l:" + lockFile + " -d:" + dir + " \"" + Path.Combine(OutDir, exe) + "\"")
+            {
+                UseShellExecute = false,
+            };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            Process.Start(psi).WaitForExit();
+            return lockFile;
+        }
+
+        public static void StopService(string lockFile)
+        {
+            if (File.Exists(lockFile))
+                Process.Start("kill", File.ReadAllText(lockFile).Trim()).WaitForExit();
+        }
+
+        /// <summary>Posts a SOAP 1.1 call, retrying while the service starts; returns the reply.</summary>
+        public static string Soap(string url, string action, string body)
+        {
+            string envelope = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body>" + body + "</s:Body></s:Envelope>";
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    using (var client = new WebClient())
+                    {
+                        client.Encoding = Encoding.UTF8;
+                        client.Headers["Content-Type"] = "text/xml; charset=utf-8";
+                        client.Headers["SOAPAction"] = "\"" + action + "\"";
+                        return client.UploadString(url, envelope);
+                    }
+                }
+                catch (WebException) when (attempt < 120)
+                {
+                    Thread.Sleep(500);
+                }
             }
         }
     }
