@@ -8,7 +8,7 @@ namespace Rentetia.PhraZ
         static void Main(string[] args)
         {
             // The reader must be set before Model or RunPhraZ is touched.
-            ParameterReader.SetParameterReader(string.Join(" ", args));
+            ParameterReader.SetParameterReader(args);
             RunPhraZ.Run();
         }
     }

@@ -79,6 +79,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 			DateTime dt = DateTime.Now;
 			Hypothesis h = new Hypothesis(sentDim);
 			h.SetInitHypothesis();
+			h.source = devSent.source;
 			hStacklist[0].Add(h);
 			// The static counter is reset per run, so concurrent runs share it.
 			Hypothesis.hypID = 0;
@@ -186,6 +187,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 			expHyp.TotalTranslation = h.TotalTranslation + " " + tOpt.Translation;
 			expHyp.lastTopt = tOpt;
 			expHyp.prevHypo = h;
+			expHyp.source = h.source;
 			expHyp.hid = HID = HID + 1;
 			expHyp.nUNK = h.nUNK + (tOpt.TID == -2 ? 1 : 0);
             // Copies FEAT_COUNT_SIZE bytes, which is assumed to cover the whole feature array.
@@ -195,6 +197,14 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
 			foreach (FeatureTemplateBase featTmpl in FeatureManager.arrFeatTmpl)
 				featTmpl.UpdateFeature(h, expHyp, expHyp.curSpan, tOpt);
+			// The hierarchical scorers shift the new span onto the parent's stack: the new
+			// hypothesis takes that stack and the parent keeps the untouched copy.
+			if (h.reoStack != null)
+			{
+				ReorderingStack shifted = h.reoStack;
+				h.reoStack = expHyp.reoStack;
+				expHyp.reoStack = shifted;
+			}
 
 
 			// Boundary must be combined before scoring so language-model context reflects the new

@@ -30,9 +30,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
             {"LRM","LexicalReorderingModelFeature"},
             {"PNUM","PhraseCountFeature"},
             {"WNUM","WordCountFeature"},
-            {"CNUM","CharCountFeature"},
+            {"CNUM","CharacterCountFeature"},
             {"DISTORTION","DistortionFeature"},
-            {"PATH","PhraseCostFeature"}
+            {"PATH","PathCostFeature"}
         };
         public static float[] arrDefaultWeight;
         public static float[] arrLowerBoundWeight;
@@ -47,8 +47,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
             System.Reflection.MethodInfo method;
             for (int i = 0; i < featureTypes.Length; ++i)
             {
-                // Type.GetType returns null when no class of that name exists in this assembly, so
-                // the next line would then fail with a NullReferenceException.
                 type = Type.GetType("Rentetia.PhraZ.PhraZDecoder." + shortNameMapping[featureTypes[i]]);
                 method = type.GetMethod("CreateAnInstanceWithStartIndex");
                 // The static factory is given the current running total as its start index. For

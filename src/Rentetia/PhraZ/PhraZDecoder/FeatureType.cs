@@ -16,9 +16,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 CharacterCountFeature.CreateAnInstanceWithNFeat(1);
             if (System.Array.IndexOf(Model.FEATTEMPLS,"PNUM") >= 0)
                 PhraseCountFeature.CreateAnInstanceWithNFeat(1);
-            // PATH maps to PhraseCostFeature in FeatureManager.shortNameMapping, but this sizes
-            // PathCostFeature, so their shared instance only matches if both names refer to the
-            // same class.
             if (System.Array.IndexOf(Model.FEATTEMPLS,"PATH") >= 0)
                 PathCostFeature.CreateAnInstanceWithNFeat(1);
             if (System.Array.IndexOf(Model.FEATTEMPLS,"DISTORTION") >= 0)

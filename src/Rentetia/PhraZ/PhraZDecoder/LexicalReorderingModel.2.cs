@@ -205,9 +205,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
             CoverageVector cv = h.coverage;
             if (h.isFinal)
                 return M;
-            else if (s.end + 1 != len - 1 && !h.coverage.GetBit(s.end + 1)) // next not covered
+            else if (s.end + 1 < len - 1 && !h.coverage.GetBit(s.end + 1)) // next not covered
                 return M;
-            return D;
+            return NM;
         }
 
         public override int GetReorderingMSD(Hypothesis h, Span s)
@@ -215,7 +215,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             CoverageVector cv = h.coverage;
             if (h.isFinal)
                 return M;
-            else if (s.end + 1 != h.sentDim - 1 && !h.coverage.GetBit(s.end + 1)) // next not covered
+            else if (s.end + 1 < h.sentDim - 1 && !h.coverage.GetBit(s.end + 1)) // next not covered
                 return M;
             else if (!h.coverage.GetBit(s.start - 1)) //prev not covered
                 return S;
@@ -227,7 +227,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             CoverageVector cv = h.coverage;
             if (h.isFinal)
                 return M;
-            else if (s.end + 1 != h.sentDim - 1 && !h.coverage.GetBit(s.end + 1)) // next not covered
+            else if (s.end + 1 < h.sentDim - 1 && !h.coverage.GetBit(s.end + 1)) // next not covered
                 return M;
             else if (!h.coverage.GetBit(s.start - 1)) //prev not covered
                 return S;
@@ -240,7 +240,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
             if (h.isFinal)
                 return M;
-            else if (s.end + 1 != h.sentDim - 1 && !h.coverage.GetBit(s.end + 1)) // next not covered
+            else if (s.end + 1 < h.sentDim - 1 && !h.coverage.GetBit(s.end + 1)) // next not covered
                 return M;
             else if (!h.coverage.GetBit(s.start - 1)) //prev not covered
                 return S;
@@ -287,7 +287,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
         public static void Load()
         {
-            if (onHoliday) return;
+            if (onHoliday || FeatCnt == 0) return;
 
             ShowRegularMessage(lrmm, MessageManager.GetMessage("LRMM_CS-1"), true);
 
@@ -304,11 +304,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
         private static void GetReorderingConfiguration()
         {
-            // The FeatCnt of 0 set here is overwritten further down, since the parsing still goes
-            // on afterwards.
-            if (Model.REOOPTION.Equals("NULL", StringComparison.CurrentCultureIgnoreCase))
-                FeatCnt = 0;
-
             ReorderingConfig cfg;
             cfg = new ReorderingConfig();
             string[] tokens = Model.REOOPTION.Split('-');
@@ -335,7 +330,8 @@ namespace Rentetia.PhraZ.PhraZDecoder
             // this, e.g. msd-bidirectional gives 6.
             int negs = cfg.mT == ModelType.LR || cfg.mT == ModelType.MONO ? 2 : cfg.mT == ModelType.MSD ? 3 : 4;
 
-            FeatCnt = negs * (cfg.dT == DirectionType.BIDIRECTIONAL ? 2 : 1);
+            // "NULL" switches the reordering model off; the configuration keeps its defaults.
+            FeatCnt = Model.REOOPTION.Equals("NULL", StringComparison.CurrentCultureIgnoreCase) ? 0 : negs * (cfg.dT == DirectionType.BIDIRECTIONAL ? 2 : 1);
             ReoConfig = cfg;
         }
 

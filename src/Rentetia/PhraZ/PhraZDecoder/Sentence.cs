@@ -119,7 +119,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
                     sb.Clear();
                     List<PartialTranslation> sl = PartialTranslationList[i];
                     foreach (PartialTranslation pt in sl)
-                        AddPartialTranslationOptions(i, pt.end, pt.source, pt.translation, 0);
+                        AddPartialTranslationOptions(i, pt.end - 1, pt.source, pt.translation, 0);
                 }
         }
 

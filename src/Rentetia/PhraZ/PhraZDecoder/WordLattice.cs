@@ -98,7 +98,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 			while (i < NodeCnt) {
 				j = 0;
 				for (; j < NodeCnt; j++)
-					dist [i, j] = kUNREACHABLE;
+					dist [i, j] = i == j ? 0 : kUNREACHABLE;
 				i++;
 			}
 			i = 0;
@@ -235,6 +235,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 					// it with a neighbour keeps only the neighbour's words. Add throws if the same
 					// span holds a second null arc.
 					Chart.PhraseLengthChart[start, end].Add(word, 0);
+					Chart.PhrasePathCostChart[start, end].Add(word, arc.Cost);
 				}
 			}
 		}
@@ -288,7 +289,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 						continue; //check existence in the dictionary first
 					// The path cost of the combined phrase is the sum of the costs of the two
 					// halves.
-					if (AddCommonTranslationOptions(start, end, newword, size = (Chart.PhrasePathCostChart[start, mid][leftphrase] + Chart.PhrasePathCostChart[mid + 1, end][rightphrase])))
+					AddCommonTranslationOptions(start, end, newword, size = (Chart.PhrasePathCostChart[start, mid][leftphrase] + Chart.PhrasePathCostChart[mid + 1, end][rightphrase]));
 					{
 						Chart.PhraseLengthChart[start, end][newword] = (byte)nullnum;
 						Chart.PhrasePathCostChart[start, end][newword] = (float)size;
@@ -299,13 +300,13 @@ namespace Rentetia.PhraZ.PhraZDecoder
 		}
 		public override bool AddCommonTranslationOptions(int beg, int end, string phrase, float pathScore = 0)
 		{
-			base.AddCommonTranslationOptions(beg, end, phrase, pathScore);
+			bool found = base.AddCommonTranslationOptions(beg, end, phrase, pathScore);
 
-			// Records every phrase with length 1, whatever its real word count. Lines 243 and 244
-			// then overwrite the length and cost after a successful combine.
+			// Records every phrase with length 1, whatever its real word count, so that longer
+			// spans can combine it; CombinePhrasesFromSmallSpans then sets the real length and cost.
 			Chart.PhraseLengthChart[beg, end][phrase] = 1;
 			Chart.PhrasePathCostChart[beg, end][phrase] = pathScore;
-			return true;
+			return found;
 
 		}
 		public override void AddPartialTranslationOptions(int beg, int end, string source, string translation, float pathCost = 0)
