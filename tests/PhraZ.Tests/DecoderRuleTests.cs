@@ -64,6 +64,25 @@ namespace PhraZ.Tests
         }
 
         [Fact]
+        public void NjuLayoutGivesTheSameProbabilities()
+        {
+            string msraFile = Path.Combine(Helpers.Root, "samples", "lm", "en.lm.bin");
+            string njuFile = Path.GetTempFileName();
+            NjuModel.Convert(msraFile, njuFile);
+            Model.LMMODE = LMMode.MSRA;
+            var msra = new LanguageModel(msraFile);
+            Model.LMMODE = LMMode.NJU;
+            var nju = new LanguageModel(njuFile);
+            Model.LMMODE = LMMode.MSRA;
+            for (int a = 0; a < 19; a++)
+                for (int b = 0; b < 19; b++)
+                {
+                    Assert.Equal(msra.GetProb(0, 2, new[] { a, b }), nju.GetProb(0, 2, new[] { a, b }));
+                    Assert.Equal(msra.GetProb(0, 3, new[] { 0, a, b }), nju.GetProb(0, 3, new[] { 0, a, b }));
+                }
+        }
+
+        [Fact]
         public void RubinReaderFindsStoredPhrasesOnly()
         {
             string dir = Path.Combine(Path.GetTempPath(), "rubin-" + Guid.NewGuid().ToString("N"));

@@ -37,9 +37,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
         public override void UpdateFeature(Hypothesis oldH, Hypothesis newH, Span s, TranslationOption tOpt)
         {
             int gPrev, gTOpt;
-            float score = 0;
             for (int idLM = 0; idLM < Model.NUM_LANGUAGE_MODEL; ++idLM)
             {
+                float score = 0;
                 // Context from the previous hypothesis is capped at NGRAM-1 words. For example,
                 // with NGRAM 3 and a 5-word boundary, only 2 words are used.
                 gPrev = oldH.boundaryWID[idLM].Length < Model.NGRAM - 1 ? oldH.boundaryWID[idLM].Length : Model.NGRAM - 1;
@@ -69,8 +69,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 for (int cur = gTOpt; cur < widTOpt.Length; cur++)
                     score += tOpt.ScoreLM[idLM][cur];
 
-                // score is not reset per language model, so each later model's slot also receives
-                // the earlier models' sums.
                 newH.feature[Start + idLM] += score;
             }
         }

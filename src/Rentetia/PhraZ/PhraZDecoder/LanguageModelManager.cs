@@ -16,6 +16,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             // message.
             ShowRegularMessage += new ShowMessageHandler(MessageManager.ShowRegularMessage);
             ShowFatalErrorMessage += new ShowMessageHandler(MessageManager.ShowFatalErrorMessage);
+            LanguageModel.ShowFaltalErrorMessage += new ShowMessageHandler(MessageManager.ShowFatalErrorMessage);
 
             // FeatureTemplates not present
             if (Array.IndexOf(Model.FEATTEMPLS, "LM") < 0)
@@ -36,7 +37,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             lmm = new LanguageModelManager();
 
             lmm.arrLM = new LanguageModel[Model.NUM_LANGUAGE_MODEL];
-            ShowRegularMessage(lmm, MessageManager.GetMessage("LMM_CS-2"));
+            lmm.ValidateSegmenters();   // shows LMM_CS-2
             for (int i = 0; i < Model.NUM_LANGUAGE_MODEL; i++)
             {
                 // The first NUM_LANGUAGE_MODEL_SEGMENTER models get their listed segmenter; the

@@ -47,6 +47,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             float fSC = float.MinValue;
             foreach (IList<TranslationOption> list in toptList)//The first coverage tractation candidate of sentence
             {
+                if (list == null) continue;   //this table has no match
                 foreach (TranslationOption opt in list)//foreach the tractation
                 {
                     TranslationOption o = opt.SetDynamicFeatures(opt, new float[] { pathScore });

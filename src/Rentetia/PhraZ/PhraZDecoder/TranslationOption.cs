@@ -20,13 +20,11 @@ namespace Rentetia.PhraZ.PhraZDecoder
             this.Feature = new float[Model.NFEAT]; ;
             this.wid = new int[Model.NUM_LANGUAGE_MODEL][];
             this.ScoreLM = new float[Model.NUM_LANGUAGE_MODEL][];
-            // This assigns TID to itself, so the id argument leaves TID at zero.
-            this.TID = this.TID;
-            // Reads wid before GetWids fills it, so a char-segment LM index above zero hits a null
-            // entry.
-            this.CharCount = (Model.WHICH_LM_IS_CHARSEG > 0) ? wid[Model.WHICH_LM_IS_CHARSEG].Length :
-				Model.NEED_CHAR_COUNT ? CharSegmenter.GetCharNumber(this.Translation) : 0;
+            this.TID = id;
 			GetWids();
+            // With a character-segmented LM the character count is its word count.
+            this.CharCount = (Model.WHICH_LM_IS_CHARSEG >= 0) ? wid[Model.WHICH_LM_IS_CHARSEG].Length :
+				Model.NEED_CHAR_COUNT ? CharSegmenter.GetCharNumber(this.Translation) : 0;
             SetStaticFeatures(fields);
 		}
 
