@@ -125,11 +125,20 @@ namespace PhraZ
 
         public void LoadMemoryTable()
         {
-            isReadFromDB = false;
             DateTime dtStart, dtEnd;
             dtStart = DateTime.Now;
             Console.Write("Loading lexical reordering model {0}", this.fn);
-            StreamReader sr = new StreamReader(new FileStream(fn, FileMode.Open), this.encoding);
+            LoadMemoryTable(new StreamReader(new FileStream(fn, FileMode.Open), this.encoding));
+            dtEnd = DateTime.Now;
+            Console.WriteLine(" [{0} ms]", (dtEnd - dtStart).TotalMilliseconds);
+        }
+
+        /// <summary>
+        /// Reads the lines of a text reordering table, e.g. one handed to the web service.
+        /// </summary>
+        public void LoadMemoryTable(TextReader sr)
+        {
+            isReadFromDB = false;
             rTable = new Dictionary<string, Single[]>();
 
             string line = null;
@@ -162,8 +171,6 @@ namespace PhraZ
             AddMetaData();
             sr.Close();
             sr = null;
-            dtEnd = DateTime.Now;
-            Console.WriteLine(" [{0} ms]", (dtEnd - dtStart).TotalMilliseconds);
         }
     }
 }

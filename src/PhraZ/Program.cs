@@ -78,13 +78,13 @@ namespace PhraZ
             WebServiceSmtModel wsSmtModel = new WebServiceSmtModel();
             // Language model, vocabulary and tables are loaded before the first call and passed in
             // together.
-            SLM slm = new SLM(@"D:\data\Exp2012\Data\LM\xinhua.agg.bin");
+            SLM slm = new SLM(SmtModel.lmFile);
 
             WordDictionary wd = new WordDictionary(SmtModel.eVocFile,
                 new UTF8Encoding());
             
-            StreamReader TM = new StreamReader(@"D:\data\Exp2012\ExpOnEnTok\wmap_ctb_agg\Model\tm.txt");
-            StreamReader RM = new StreamReader(@"D:\data\Exp2012\ExpOnEnTok\wmap_ctb_agg\Model\rm.txt");
+            StreamReader TM = new StreamReader(SmtModel.decodeTranslationModel);
+            StreamReader RM = new StreamReader(SmtModel.decodeRorederingModel);
             
             string tt = TM.ReadToEnd();
             string rt = RM.ReadToEnd();

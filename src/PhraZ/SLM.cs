@@ -104,7 +104,7 @@ namespace PhraZ
                 l = nd[ind].link;
                 h = nd[ind + 1].link - 1;
                 ind = GetIndex(l, h, wid[start + i], i);
-                if (ind < 0 || ind == unkID)
+                if (ind < 0)
                 {
                     return this.GetProb(start + 1, end, wid);
                 }

@@ -169,7 +169,7 @@ namespace PhraZ
             dGetReordering = lRM.reoConfig.mT == ModelType.MONO ? new DelegateGetReordering(GetReorderingMONO) :
                 lRM.reoConfig.mT == ModelType.MSD ? new DelegateGetReordering(GetReorderingMSD) :
                 lRM.reoConfig.mT == ModelType.MSLR ? new DelegateGetReordering(GetReorderingMSLR) : new DelegateGetReordering(GetReorderingLR);
-            dGetKey = lRM.reoConfig.sT == StateType.C ? new DelegateGetKey(GetCKey) : new DelegateGetKey(GetCEKey);
+            dGetKey = lRM.reoConfig.sT == SideType.F ? new DelegateGetKey(GetCKey) : new DelegateGetKey(GetCEKey);
             LexicalReorderingScore.sentDim = sentDim;
         }
 

@@ -232,7 +232,7 @@ namespace PhraZ
         public void SetTranslationOption(TranslationOption tOpt, string source, string trans, bool isMetaData = false)
         {
             tOpt.source       = source;                     // no effect
-            tOpt.translation  = Normalization.NormalizeEnglish(trans);
+            tOpt.translation  = isMetaData ? trans : Normalization.NormalizeEnglish(trans);
             // An empty translation maps to the <unk> id; otherwise the lower-cased normalised form
             // is looked up.
             tOpt.twid         = trans == "" ? dictTgt.GetSID("<unk>") : dictTgt.GetSID(tOpt.translation.ToLower());

@@ -62,7 +62,7 @@ namespace PhraZ
                 reoConfig.dT = param[2].StartsWith("back", StringComparison.CurrentCultureIgnoreCase) ? DirectionType.BACKWARD :
                                param[2].StartsWith("forward", StringComparison.CurrentCultureIgnoreCase) ? DirectionType.FORWARD : DirectionType.BIDIRECTIONAL;
 
-                reoConfig.sT = param[3].StartsWith("fe", StringComparison.CurrentCultureIgnoreCase) ? SideType.FE : SideType.E;
+                reoConfig.sT = param[3].StartsWith("fe", StringComparison.CurrentCultureIgnoreCase) ? SideType.FE : SideType.F;
             }
             catch (IndexOutOfRangeException e)
             {

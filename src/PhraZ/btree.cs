@@ -41,4 +41,16 @@ namespace PhraZ
         public uint dsize;
         public byte flags;
     }
+
+    /// <summary>
+    /// Fixed-size internal entry header without padding: the key size, the child page and the
+    /// P_BIGKEY bit in flags.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    struct BtInternal
+    {
+        public uint ksize;
+        public uint pageno;
+        public byte flags;
+    }
 }

@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-namespace PhraZ.Tests
+namespace PhraZTests
 {
     /// <summary>Tree B's input forms and reordering options, run through the console exe.</summary>
     public class DecoderInputTests

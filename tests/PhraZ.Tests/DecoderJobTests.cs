@@ -2,7 +2,7 @@ using System.IO;
 using System.Xml;
 using Xunit;
 
-namespace PhraZ.Tests
+namespace PhraZTests
 {
     /// <summary>Tree B's console jobs, each run as a user runs it on the sample.</summary>
     public class DecoderJobTests

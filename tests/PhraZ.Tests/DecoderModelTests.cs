@@ -2,7 +2,7 @@ using System.IO;
 using System.Xml;
 using Xunit;
 
-namespace PhraZ.Tests
+namespace PhraZTests
 {
     /// <summary>Tree B's model options, run through the console exe on the sample.</summary>
     public class DecoderModelTests

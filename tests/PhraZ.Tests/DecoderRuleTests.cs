@@ -9,7 +9,7 @@ using B::Rentetia.PhraZ.PhraZDecoder;
 using B::Rentetia.PhraZ.RUBIN;
 using Xunit;
 
-namespace PhraZ.Tests
+namespace PhraZTests
 {
     /// <summary>Rules tree B's jobs rest on, called in this process.</summary>
     public class DecoderRuleTests

@@ -5,7 +5,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 
-namespace PhraZ.Tests
+namespace PhraZTests
 {
     /// <summary>
     /// Runs the program's exes in processes of their own, in a scratch copy of samples/.
@@ -48,10 +48,12 @@ namespace PhraZ.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
+                RedirectStandardInput = true,
             };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (Process p = Process.Start(psi))
             {
+                p.StandardInput.Close();
                 var err = p.StandardError.ReadToEndAsync();
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();

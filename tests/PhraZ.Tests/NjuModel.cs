@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace PhraZ.Tests
+namespace PhraZTests
 {
     /// <summary>Rewrites an MSRA binary language model in the NJU layout.</summary>
     public static class NjuModel

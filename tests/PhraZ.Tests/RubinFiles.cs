@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
-namespace PhraZ.Tests
+namespace PhraZTests
 {
     /// <summary>Writes a binary rule store in the layout RUBINReader documents.</summary>
     public static class RubinFiles

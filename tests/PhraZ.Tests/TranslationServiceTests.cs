@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using Xunit;
 
-namespace PhraZ.Tests
+namespace PhraZTests
 {
     /// <summary>Tree B's translation service, started under mono-service on the sample.</summary>
     public class TranslationServiceTests : IClassFixture<TranslationServiceTests.Service>
