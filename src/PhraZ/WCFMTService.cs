@@ -43,12 +43,11 @@ namespace PhraZ
         static WCFMTService()
         {
             // Runs once, before first use. If loading throws here, every later use of the type
-            // fails. Paths are joined by plain concatenation, so BaseDirectory must end with a
-            // separator.
+            // fails. BaseDirectory may lack a final separator (as under mono-service).
             WORK_DIR = AppDomain.CurrentDomain.BaseDirectory;
             smtModel = new WebServiceSmtModel();
-            string fileEN = WORK_DIR + "en.lm.bin";
-            string vocEN = WORK_DIR + "en.vocab";
+            string fileEN = System.IO.Path.Combine(WORK_DIR, "en.lm.bin");
+            string vocEN = System.IO.Path.Combine(WORK_DIR, "en.vocab");
 
             enlm = new SLM(fileEN);
             // The vocabulary file is decoded as GB2312.

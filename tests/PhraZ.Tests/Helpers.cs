@@ -65,7 +65,7 @@ namespace PhraZTests
         /// <summary>Starts a service exe of the build under mono-service in dir; returns its lock file.</summary>
         public static string StartService(string exe, string dir)
         {
-            string lockFile = Path.Combine(dir, "service.lock");
+            string lockFile = Path.Combine(Path.GetTempPath(), "phraz-" + Guid.NewGuid().ToString("N") + ".lock");
             var psi = new ProcessStartInfo("mono-service", "-l:" + lockFile + " -d:" + dir + " \"" + Path.Combine(OutDir, exe) + "\"")
             {
                 UseShellExecute = false,
