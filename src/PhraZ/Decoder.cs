@@ -132,8 +132,8 @@ namespace PhraZ
 
         #region decode for mert training set
         /// <summary>
-        /// Decodes the test file once for each run under the last child of the root of MERT.xml,
-        /// using the weights stored in that run's last element.
+        /// Decodes the test file once for each run of the newest experiment (the first child of
+        /// the root of MERT.xml), using the weights stored in that run's last element.
         /// </summary>
         public void DecodeFile()
         {
@@ -141,7 +141,7 @@ namespace PhraZ
             // MERT.xml is read from the current working directory.
             mertResultXML.Load("MERT.xml");
             XmlElement mertResultXMLRoot = mertResultXML.DocumentElement;
-            XmlElement currentRun = (XmlElement)mertResultXMLRoot.LastChild.FirstChild;
+            XmlElement currentRun = (XmlElement)mertResultXMLRoot.FirstChild.FirstChild;
             double finalNIST_BLEU = 0, finalIBM_BLEU = 0, finalSBP_BLEU = 0;
             string testFile = SmtModel.testFile;
 
@@ -213,9 +213,9 @@ namespace PhraZ
             // for each key
             foreach (string key in weightKeys)
             {
-                // The key is inserted into the XPath unquoted, so it has to be a bare number or
-                // path expression; the first match in document order is used.
-                XmlNode xmlRun = mertResultXML.SelectSingleNode("//add[@key=" + key + "]");
+                // The key is inserted into the XPath unquoted, so a key like Dxx-8833 is given
+                // quoted ('Dxx-8833'); the first <Final> key in document order (newest) is used.
+                XmlNode xmlRun = mertResultXML.SelectSingleNode("//Final/add[@key=" + key + "]");
                 if (xmlRun == null)
                 {
                     Console.Error.WriteLine("    Error! Key {0} not found", key);

@@ -131,6 +131,8 @@ namespace PhraZ
             strBestDerivation = d.strBestDerivation;
 
             bestDecodingCandidate = null;
+            // Set again only when this decoding brings a new translation.
+            update = false;
             if (d.DecodingCandidate.Count == 0)
             {
                 // An empty result is stored as an empty-string candidate with zero features, so

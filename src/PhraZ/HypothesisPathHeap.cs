@@ -79,13 +79,16 @@ namespace PhraZ
                 return;
             }
 
-            // When full, a path no better than the current minimum is dropped; equal scores
-            // replace it.
-            if (hp.score < hypoPathList[0].score)
+            // When full, a path worse than the current minimum, which is one of the leaves, is
+            // dropped; otherwise it replaces that minimum.
+            int worst = count / 2;
+            for (int i = count / 2 + 1; i < count; i++)
+                if (hypoPathList[i].score < hypoPathList[worst].score) worst = i;
+            if (hp.score < hypoPathList[worst].score)
                 return;
 
-            hypoPathList[0] = hp;
-            TrickleDown(0);
+            hypoPathList[worst] = hp;
+            BubbleUp(worst);
         }
 
         void TrickleDown(int n)

@@ -50,7 +50,7 @@ namespace PhraZ
                 ? SmtModel.devRorederingModel
                 : (curStage == Stage.Testing
                     ? SmtModel.testRorederingModel
-                    : SmtModel.testRorederingModel);
+                    : SmtModel.decodeRorederingModel);
             // fn starts null, so a null filename also returns early.
             if (filename == fn)
                 return;

@@ -367,12 +367,12 @@ namespace PhraZ
                 nodeWeight.SetAttribute("value", string.Join(" ", SmtModel.weight));
                 nodeRound.AppendChild(nodeWeight);
 
-                mr          = new MertResult(SmtModel.weight);
-
                 // A round in which no sentence's n-best list changed cannot change the envelope,
                 // so training stops early.
                 if (sentToUpdate <= 0)                           // no sentence updated, no need to redo
                     break;
+
+                mr          = new MertResult(SmtModel.weight);
 
                 List<SearchResult> results = new List<SearchResult>();
 
@@ -491,8 +491,7 @@ namespace PhraZ
                 double newBLEU                  = 0.0;
                 int index                       = -1;
 
-                // Picks the best converged point; index stays -1 if no run converged within nIter
-                // steps.
+                // Picks the best converged point.
                 for (int step = 0; step < results.Count; step++)
                 {
                     if (results[step].bleu      > newBLEU)
@@ -501,6 +500,10 @@ namespace PhraZ
                         newBLEU                 = results[step].bleu;
                     }
                 }
+
+                // No line search converged: keep this round's weights and stop.
+                if (index < 0)
+                    break;
 
                 Console.Error.Write("Best BLEU = {0:F6} with feature weights ", newBLEU);
                 float[] newFeatureWeights       = new float[NF];
@@ -520,8 +523,7 @@ namespace PhraZ
             Console.Error.WriteLine();
 
             nodeFinal           = doc.CreateElement("Final");
-            // Reports mr from the last round, which holds its new BLEU only when SaveWeight ran in
-            // that round.
+            // Reports mr from the last round that searched, whose new BLEU SaveWeight recorded.
             nodeFinal.SetAttribute("BLEU", mr.newBLEU.ToString());
             nodeWeight          = doc.CreateElement("add");               //<add key: value=  />                
             nodeWeight.SetAttribute("key", "Dxx-"+((int)(mr.newBLEU*10000)).ToString());

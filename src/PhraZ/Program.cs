@@ -74,6 +74,15 @@ namespace PhraZ
         /// </summary>
         static void Main(string[] args)
         {
+            // With arguments the program runs the mode they name: mert, all or decode.
+            if (args.Length > 0)
+            {
+                smtModel = new SmtModel(args);
+                if (SmtModel.mode == "mert") ModeMERT();
+                else if (SmtModel.mode == "all") ModeAll();
+                else if (SmtModel.mode == "decode") ModeDecode();
+                return;
+            }
             // 加载生成web模型
             WebServiceSmtModel wsSmtModel = new WebServiceSmtModel();
             // Language model, vocabulary and tables are loaded before the first call and passed in

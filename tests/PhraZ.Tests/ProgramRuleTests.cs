@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text;
 using PhraZ;
 using Xunit;
 
@@ -42,6 +45,37 @@ namespace PhraZTests
             stack.Add(other);
             Assert.Equal(new[] { better, other }, stack.hypoList);
             Assert.Equal(new[] { worse }, better.arcList);
+        }
+    
+
+        [Fact]
+        public void NBestHeapKeepsTheBestPaths()
+        {
+            var hypotheses = new List<Hypothesis>();
+            foreach (float score in new float[] { -5, -1, -3, -2, -4, -6 })
+                hypotheses.Add(new Hypothesis(3) { finalScore = score, translation = score.ToString() });
+            var heap = new HypothesisPathHeap(3, hypotheses);
+            heap.GetNBestPath(true);
+            Assert.Equal(new float[] { -1, -2, -3 }, heap.nBestList.Select(p => p.score));
+        }
+
+        [Fact]
+        public void BleuCombinesPrecisionsAndBrevity()
+        {
+            SmtModel.encoding = new UTF8Encoding();
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "x\nx\nthe cat sat on the mat\n====\n");
+            var data = new DevData(file);
+            DevSent sent = data[0];
+            sent.bestDecodingCandidate = sent.AddCandidate("the cat sat on mat");
+            sent.bestDecodingCandidate.wCnt = 5;
+            double expected = Math.Exp((Math.Log(3.0 / 4) + Math.Log(2.0 / 3) + Math.Log(1.0 / 2)) / 4 + (1 - 6.0 / 5));
+            Assert.Equal(expected, DevData.ComputeBLEU(data, EvalMetric.NIST), 6);
+            Assert.Equal(expected, DevData.ComputeBLEU(data, EvalMetric.IBM), 6);
+            // orders without a match are left out
+            sent.bestDecodingCandidate = sent.AddCandidate("dog");
+            sent.bestDecodingCandidate.wCnt = 1;
+            Assert.Equal(Math.Exp(1 - 6.0), DevData.ComputeBLEU(data, EvalMetric.NIST), 6);
         }
     }
 }
