@@ -106,7 +106,7 @@ namespace PhraZ
         /// </summary>
         public static string DecodeAsWebService(string input)
         {
-            BeamSearch bsInstance = new BeamSearch(input);
+            BeamSearch bsInstance = Utility.IsWordLattice(input) ? new BeamSearchOnWordLattice(input) : new BeamSearch(input);
             List<HypothesisPath> n_best_list = bsInstance.Run();
             return n_best_list[0].ToString();
         }

@@ -85,8 +85,7 @@ namespace PhraZ
             {
                 ret = dbTable.GetValue(key);
             }
-            // Missing or empty DB values use rTable's <unk> row, which exists only if the memory
-            // table was loaded.
+            // Missing or empty DB values use rTable's <unk> row.
             if (ret == null || ret.Length == 0)
                 return rTable["<unk>"][reoType];
             string[] arrProb = ret.Split(new char[] { ' ' });
@@ -113,6 +112,9 @@ namespace PhraZ
                 dbTable = new StringDB(fn);
                 dbTable.CacheSize = 1024;
                 isReadFromDB = true;
+                // Keys the database lacks fall back to the <unk> row.
+                rTable = new Dictionary<string, float[]>();
+                AddMetaData();
                 Console.WriteLine("Loading DB translation file {0}", fn);
             }
             catch (Exception e)

@@ -89,6 +89,9 @@ namespace PhraZ
                 dbTable = new StringDB(fn);
                 dbTable.CacheSize = 1024;
                 isReadFromDB = true;
+                // The sentence markers are not in the database: they are kept in memory.
+                AddMetaTranslationOption("<s>");
+                AddMetaTranslationOption("</s>");
 
                 Console.WriteLine("Loading DB translation file {0}", fn);
             }
@@ -167,7 +170,7 @@ namespace PhraZ
             // handle.
             lock (this) docFromDB = dbTable.GetValue(C);
 
-            if (docFromDB == null || docFromDB.Length == 0) return null;
+            if (docFromDB == null || docFromDB.Length == 0) return FindTranslationOptionFromMemory(C);
             // A database value holds several target@@score entries joined by |||.
             dbTriplets = keyValueSep.Split(docFromDB);
 

@@ -34,6 +34,7 @@ namespace PhraZTests
             string rTable = File.ReadAllText(Path.Combine(samples, "tm", "reordering-table.txt"));
             Assert.Equal("our plane", Translate("我们 的 飞机", tTable, rTable));
             Assert.Equal("our aircraft", Translate("我们 的 飞机", tTable.Replace("plane@@0.6 0.6 0.6 0.6", "plane@@0.01 0.01 0.01 0.01"), rTable));
+            Assert.Equal("our plane", Translate(SecurityElement.Escape("((('我们',0,1),),(('的',0,1),('<NULL>',0,1),),(('飞机',0,1),),)"), tTable, rTable));
         }
     }
 }
