@@ -16,10 +16,23 @@ namespace PhraZTests
     {
         static DecoderRuleTests()
         {
-            // Model reads the settings in its static initialisers.
-            ParameterReader.SetParameterReader("-mode TRAIN");
+            // Model reads the settings in its static initialisers: the sample with the hierarchical
+            // reordering model.
+            ParameterReader.SetParameterReader(new[] { "-mode", "TRAIN", "-workingDir", Path.Combine(Helpers.Root, "samples"),
+                "-TRModelDirs", "tm", "-LModelDirs", "lm", "-LMSegmenter", "Default", "-DevTM", "phrase-table.txt", "-DevRM", "reordering-table.txt",
+                "-featureTemplate", "TM LM LRM PNUM WNUM DISTORTION", "-reorderingOpt", "hier-msd-bidirectional-fe", "-nGram", "3" });
             Model.ENCODING = new UTF8Encoding();
             Model.TGT_LANG = Language.ENGLISH;
+        }
+
+        [Fact]
+        public void EachHypothesisShiftsItsSpanOntoItsOwnReorderingStack()
+        {
+            new Model();
+            HypothesisPath best = new BeamSearch(new DevSent("我们 的 飞机 很 大"), 0).Run().GetMaxElement();
+            // a monotone path merges <s>, the five words and </s> into one block
+            Assert.Equal("[0-6]", best[0].reoStack.ToString());
+            Assert.Equal("[0-0]", best[best.size - 1].reoStack.ToString());
         }
 
         [Fact]
