@@ -16,11 +16,12 @@ namespace PhraZTests
     {
         static DecoderRuleTests()
         {
-            // Model reads the settings in its static initialisers: the sample with the hierarchical
-            // reordering model.
+            // Model reads the settings in its static initialisers: the sample with its language
+            // model twice and the hierarchical reordering model.
             ParameterReader.SetParameterReader(new[] { "-mode", "TRAIN", "-workingDir", Path.Combine(Helpers.Root, "samples"),
-                "-TRModelDirs", "tm", "-LModelDirs", "lm", "-LMSegmenter", "Default", "-DevTM", "phrase-table.txt", "-DevRM", "reordering-table.txt",
+                "-TRModelDirs", "tm", "-LModelDirs", "lm lm", "-LMSegmenter", "Default Default", "-DevTM", "phrase-table.txt", "-DevRM", "reordering-table.txt",
                 "-featureTemplate", "TM LM LRM PNUM WNUM DISTORTION", "-reorderingOpt", "hier-msd-bidirectional-fe", "-nGram", "3" });
+            new Model();
             Model.ENCODING = new UTF8Encoding();
             Model.TGT_LANG = Language.ENGLISH;
         }
@@ -28,11 +29,19 @@ namespace PhraZTests
         [Fact]
         public void EachHypothesisShiftsItsSpanOntoItsOwnReorderingStack()
         {
-            new Model();
             HypothesisPath best = new BeamSearch(new DevSent("我们 的 飞机 很 大"), 0).Run().GetMaxElement();
             // a monotone path merges <s>, the five words and </s> into one block
             Assert.Equal("[0-6]", best[0].reoStack.ToString());
             Assert.Equal("[0-0]", best[best.size - 1].reoStack.ToString());
+        }
+
+        [Fact]
+        public void EachLanguageModelScoresInItsOwnSlot()
+        {
+            HypothesisPath best = new BeamSearch(new DevSent("我们 的 飞机 很 大"), 0).Run().GetMaxElement();
+            int lm = FeatureManager.dictFeatTmpl["LM"].Start;
+            Assert.True(best.feature[lm] < 0);
+            Assert.Equal(best.feature[lm], best.feature[lm + 1]);
         }
 
         [Fact]
