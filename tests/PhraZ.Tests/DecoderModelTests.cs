@@ -49,7 +49,8 @@ namespace PhraZTests
             string tm2 = Path.Combine(dir, "samples", "tm2");
             Directory.CreateDirectory(tm2);
             File.WriteAllText(Path.Combine(tm2, "phrase-table.txt"), "汽车 ||| cars ||| 0.9 0.9 0.9 0.9\n");
-            File.WriteAllText(Path.Combine(tm2, "reordering-table.txt"), "汽车 ||| cars ||| 0.7 0.2 0.1 0.6 0.2 0.2\n");
+            // no row for "汽车 ||| cars": it falls back to this table's <unk> row
+            File.WriteAllText(Path.Combine(tm2, "reordering-table.txt"), "汽车 ||| car ||| 0.7 0.2 0.1 0.6 0.2 0.2\n");
             File.WriteAllText(Path.Combine(dir, "samples", "data", "input.txt"), "我们 喜欢 汽车\n我们 的 飞机 很 大\n");
             Assert.Equal(new[] { "we like cars", "our plane is very big" }, Decode(dir, "-TRModelDirs \"tm tm2\""));
         }

@@ -294,12 +294,13 @@ namespace Rentetia.PhraZ.PhraZDecoder
             lrmm = new LexicalReorderingModelManager();
             lrmm.arrLRM = new LexicalReorderingModel[Model.NUM_TR_MODEL];
 
-            for (int trID = 0; trID < Model.NUM_TR_MODEL; trID++)
-                lrmm.arrLRM[trID] = new LexicalReorderingModel(Model.ROREDERING_MODEL_FILE[trID], trID);
-
-            // Metadata is added only through model 0, which is also the model GetProb uses for
+            // Each model gets the <unk> row its own options fall back to; model 0's also serves
             // unknown words.
-            lrmm.arrLRM[0].AddMetaData();
+            for (int trID = 0; trID < Model.NUM_TR_MODEL; trID++)
+            {
+                lrmm.arrLRM[trID] = new LexicalReorderingModel(Model.ROREDERING_MODEL_FILE[trID], trID);
+                lrmm.arrLRM[trID].AddMetaData();
+            }
         }
 
         private static void GetReorderingConfiguration()
