@@ -50,6 +50,12 @@ namespace PhraZTests
         }
 
         [Fact]
+        public void DropUnkLeavesUnknownWordsOut()
+        {
+            Assert.Equal(new[] { "we like" }, Decode(Helpers.Scratch(), "我们 喜欢 汽车\n", "-dropUnk"));
+        }
+
+        [Fact]
         public void HierarchicalReorderingModelsTrain()
         {
             string dir = Helpers.Scratch();
