@@ -79,13 +79,11 @@ namespace PhraZ
         /// </summary>
         private bool AddOptions(int start, int end, string phrase, float pathCost)
         {
-            if (!phrasesFound.Add(start + " " + end + " " + phrase)) return true;
+            string key = start + " " + end + " " + phrase;
+            if (phrasesFound.Contains(key)) return true;
             IList<TranslationOption> list = SmtModel.tm.FindTranslationOption(phrase);
-            if (list == null)
-            {
-                phrasesFound.Remove(start + " " + end + " " + phrase);
-                return false;
-            }
+            if (list == null) return false;
+            phrasesFound.Add(key);
             foreach (TranslationOption tOpt in list)
                 Add(start, end, isUsePathCost ? WithPathCost(tOpt, pathCost) : tOpt);
             return true;

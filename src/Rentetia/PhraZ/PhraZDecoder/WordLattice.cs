@@ -290,10 +290,8 @@ namespace Rentetia.PhraZ.PhraZDecoder
 					// The path cost of the combined phrase is the sum of the costs of the two
 					// halves.
 					AddCommonTranslationOptions(start, end, newword, size = (Chart.PhrasePathCostChart[start, mid][leftphrase] + Chart.PhrasePathCostChart[mid + 1, end][rightphrase]));
-					{
-						Chart.PhraseLengthChart[start, end][newword] = (byte)nullnum;
-						Chart.PhrasePathCostChart[start, end][newword] = (float)size;
-					}
+					Chart.PhraseLengthChart[start, end][newword] = (byte)nullnum;
+					Chart.PhrasePathCostChart[start, end][newword] = (float)size;
 				}
 			}
 
