@@ -63,20 +63,9 @@ namespace PhraZ
 
         public static string NormalizeChinese(string s)
         {
-            string str = "";
-            bool sym = false;
-            foreach (char ch in s)
-            {
-                // ASCII characters 1..128 count as one class, and consecutive ones stay together,
-                // e.g. "ab中" becomes " ab 中".
-                bool curState = (ch <= 128 && ch > 0) ? true : false;
-                if (!(sym && curState))
-                    str = str + " " + ch;
-                else
-                    str = str + ch;
-                sym = curState;
-            }
-            return NormalizeEnglish(str);
+            // Each non-ASCII character becomes a token and ASCII runs stay together, e.g. "ab中"
+            // becomes " ab 中".
+            return NormalizeEnglish(Rentetia.ZLEX.CharSeg.CharacterSegmenter.SplitNonWesternChar(s));
         }
     }
 }
