@@ -69,6 +69,23 @@ namespace PhraZTests
         }
 
         [Fact]
+        public void HierarchicalBackwardOrientationIsThePhraseBasedOneForSingleWords()
+        {
+            // tests/data/hier: 甲 big, 乙 dog; the LM prefers neither order; "dog big" scores
+            // 乙 discontinuous and 甲 swap high, "big dog" 乙 monotone low
+            string dir = Helpers.Scratch("tests/data/hier");
+            foreach (string opt in new[] { "phrase-msd-backward-fe", "hier-msd-backward-fe", "hier-mslr-backward-fe -DecodeRM rm4.txt" })
+            {
+                string lrm = opt.Contains("mslr") ? "1 1 1 1" : "1 1 1";
+                File.WriteAllText(Path.Combine(dir, "hier", "MERT.xml"), "<Experiments><Experiment ID=\"1\"><Run ID=\"1\"><Final devScore=\"0 0 0\" " +
+                    "optScore=\"0\" optWeight=\"1 1 1 1 1 " + lrm + " 1 1 0\" /></Run></Experiment></Experiments>");
+                var (code, output) = Helpers.Run("PhraZConsole.exe", dir, "-mode DECODE -workingDir hier -i in.txt -reorderingOpt " + opt);
+                Assert.True(code == 0, output);
+                Assert.Equal("dog big", File.ReadAllText(Path.Combine(dir, "Translation.decoding.txt")).Trim());
+            }
+        }
+
+        [Fact]
         public void NullReorderingOptionSwitchesTheModelOff()
         {
             string dir = Helpers.Scratch();

@@ -24,11 +24,11 @@ namespace PhraZTests
             }
         }
 
-        /// <summary>A fresh folder holding a copy of samples/.</summary>
-        public static string Scratch()
+        /// <summary>A fresh folder holding a copy of samples/ (or of the folder given, under its own name).</summary>
+        public static string Scratch(string folder = "samples")
         {
             string dir = Path.Combine(Path.GetTempPath(), "phraz-" + Guid.NewGuid().ToString("N"));
-            Copy(Path.Combine(Root, "samples"), Path.Combine(dir, "samples"));
+            Copy(Path.Combine(Root, folder), Path.Combine(dir, Path.GetFileName(folder)));
             return dir;
         }
 

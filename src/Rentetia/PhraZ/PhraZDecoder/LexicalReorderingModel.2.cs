@@ -147,7 +147,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         public override float CombineTranslationScore(int modelID, Hypothesis h, Span s, TranslationOption tOpt, ref int reoID)
         {
             reoID = dGetReordering(h, s);
-            return LexicalReorderingModelManager.GetProb(modelID, dGetKey(h.curSrc, h.curTgt), reoID);
+            return LexicalReorderingModelManager.GetProb(modelID, dGetKey(tOpt.Source, tOpt.Translation.ToLower()), reoID);
         }
 
         public override int GetReorderingMONO(Hypothesis h, Span s)
