@@ -374,6 +374,14 @@ namespace PhraZ
             if (h.reoStack != null)
                 nh.reoStack = h.reoStack.Copy();
             CombineFeature(h, nh, tOpt);
+            // The hierarchical backward scorer shifts the new span onto the parent's stack: the
+            // new hypothesis takes that stack and the parent keeps the untouched copy.
+            if (h.reoStack != null)
+            {
+                ReorderingStack shifted = h.reoStack;
+                h.reoStack = nh.reoStack;
+                nh.reoStack = shifted;
+            }
             // 对nh进行所有特征处理，包括加权
             ComputeScore(nh);
             return nh;

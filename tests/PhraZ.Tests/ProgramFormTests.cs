@@ -42,6 +42,20 @@ namespace PhraZTests
         }
 
         [Fact]
+        public void HierarchicalBackwardOrientationIsThePhraseBasedOneForSingleWords()
+        {
+            // the same input as tree B's test of this (DecoderInputTests)
+            string dir = Helpers.Scratch("tests/data/hier");
+            foreach (string opt in new[] { "phrase-msd-backward-fe", "hier-msd-backward-fe", "hier-mslr-backward-fe -DecodeReorderingModel hier/tm/rm4.txt" })
+            {
+                string weights = "1 1 1 1 1 1 1 0 1 " + (opt.Contains("mslr") ? "1 1 1 1" : "1 1 1");
+                Assert.Equal(new[] { "dog big" }, Decode(dir, weights, "-reorderingOpt " + opt + " -default-WLM-CE-SENT \"" + weights + "\"" +
+                    " -tf hier/data/test.txt -LanguageModel hier/lm/en.lm.bin -eVocFile hier/lm/en.vocab" +
+                    " -DecodeTranslationModel hier/tm/phrase-table.txt -DecodeReorderingModel hier/tm/reordering-table.txt"));
+            }
+        }
+
+        [Fact]
         public void CharacterLanguageModelScoresEnglishToChinese()
         {
             string dir = Helpers.Scratch();
