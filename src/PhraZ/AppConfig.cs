@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 
 namespace PhraZ
 {
@@ -119,7 +120,7 @@ namespace PhraZ
         public float GetOptionFloat(String key, float defaultValue)
         {
             String str = GetOpt(key);
-            return str == null ? defaultValue : float.Parse(str);
+            return str == null ? defaultValue : float.Parse(str, CultureInfo.InvariantCulture);
         }
         public float[] GetOptionFloatList(String key) { 
             string str = GetOpt(key);
@@ -128,7 +129,7 @@ namespace PhraZ
             string[] vals = str.Trim().Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             float[] floats = new float[vals.Length];
             for (int i = 0; i < vals.Length; i += 1)
-                floats[i] = float.Parse(vals[i]);
+                floats[i] = float.Parse(vals[i], CultureInfo.InvariantCulture);
             return floats;
         }
         public Object GetOptionEnum(string key, string enumTypeName, int defaultValue) { 

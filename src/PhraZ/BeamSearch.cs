@@ -28,8 +28,8 @@ namespace PhraZ
         public static LMScore lmScore;
         public static LMCharScore lmCharScore;
 
-        public static LexicalReorderingScore lrmBackWardScore;
-        public static LexicalReorderingScore lrmForWardScore;
+        public LexicalReorderingScore lrmBackWardScore;
+        public LexicalReorderingScore lrmForWardScore;
         public static IRecombinationPredicate recombPred;
         public static float[] weight;
         public string strBestDerivation;

@@ -28,6 +28,8 @@ namespace PhraZ {
 
         public BtPage(BtPage page) {
             pageno = page.pageno;
+            nent = page.nent;
+            flags = page.flags;
             b = (byte[]) page.b.Clone();
         }
 
@@ -177,7 +179,8 @@ namespace PhraZ {
             }
             // The root is page 1. It is held outside the cache and is never evicted.
             root = new BtPage(1, pageSize);
-            ReadPage(root, 1);
+            try { ReadPage(root, 1); }
+            catch { Close(); throw; }
             list = new LinkedList<BtPage>();
             h = new Dictionary<int, LinkedListNode<BtPage>>();
         }

@@ -16,7 +16,7 @@ namespace PhraZ
         /// </summary>
         static Regex money = new Regex(@"^[$|￡|￥\[\{\(]+$");
         static Regex punc = new Regex(@"^[\,\.\?\!\:\;\\\%\}\]\)]+$");
-        static Regex puncQ = new Regex(@"^['\""]+$");
+        static Regex puncQ = new Regex(@"^['\""]$");
         static Regex puntctw = new Regex(@"[a-zA-Z0-9]+$");
         static Regex puntctwx = new Regex(@"^'[a-zA-Z0-9]+");
         static Regex punthyp = new Regex(@"\s-\s");
@@ -33,8 +33,11 @@ namespace PhraZ
         /// <summary>
         /// 把输入的带空格替换为不带空格的句子；利用quoteCount判断引号是哪端的引号；
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static string Run(string input)
         {
+            // Each sentence starts with no quote open.
+            quoteCount["'"] = quoteCount["\""] = 0;
             // Whitespace-only input is returned unchanged.
             if (empty.IsMatch(input))
                 return input;

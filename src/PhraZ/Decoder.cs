@@ -58,9 +58,12 @@ namespace PhraZ
             startTime = DateTime.Now;
             sntDecoded = 0;
             int i;
-            // Builds new events each call, so every run waits on fresh handles.
+            // Builds new events each call, closing the old ones, so every run waits on fresh handles.
             for (i = 0; i < threadNum; i++)
+            {
+                doneEvent[i]?.Close();
                 doneEvent[i] = new ManualResetEvent(false);
+            }
             for (i = 0; i < threadNum; i++)
             {
                 doneEvent[i].Reset();
@@ -171,8 +174,8 @@ namespace PhraZ
                 finalNIST_BLEU += nist_bleu;
                 finalIBM_BLEU += ibm_bleu;
                 finalSBP_BLEU += sbp_bleu;
-                Console.Write("Run id: {0} [{1:F2}] ", ++k, key, s_rBLEU);
-                Console.Error.Write("Run id: {0} [{1:F2}] ", k, key, s_rBLEU);
+                Console.Write("Run id: {0} ({1}) [{2:F2}] ", ++k, key, cur_bleu);
+                Console.Error.Write("Run id: {0} ({1}) [{2:F2}] ", k, key, cur_bleu);
                 string strOutput = string.Format("IBM-BLEU = {0:F2} NIST-BLEU = {1:F2} BLEU-SBP = {2:F2} ",
                     ibm_bleu * 100, nist_bleu * 100, sbp_bleu * 100);
                 Console.WriteLine(strOutput);
@@ -229,7 +232,7 @@ namespace PhraZ
                 SmtModel.SetFeatWeight(value);
                 float cur_bleu = float.Parse(s_rBLEU) * 100.0f;
 
-                Console.Error.Write("Run id {0} ({1:F2}): ", k++, cur_key, s_rBLEU);
+                Console.Error.Write("Run id {0} ({1}) [{2:F2}]: ", k++, cur_key, cur_bleu);
                 devData = new DevData(testFile, SmtModel.isCaseSensitive);
                 DecodeMultiThreads();
                 double nist_bleu = DevData.ComputeBLEU(devData, EvalMetric.NIST, sw);

@@ -216,13 +216,13 @@ namespace PhraZ
         /// NullReferenceException.
         /// </summary>
         public void ReadDevFile(string file, bool isCaseSensitive = false) {
-            StreamReader streamDevFile = new StreamReader(new FileStream(file, FileMode.Open), SmtModel.encoding);
             string str = null;
             List<string> strRefsList = new List<string>();
 
             // Running sum over all sentences; the local of the same name below holds one
             // sentence's minimum.
             shortestRefLen = 0;// each reference has been incrased shortestRefLen during reading sents
+            using (StreamReader streamDevFile = new StreamReader(new FileStream(file, FileMode.Open), SmtModel.encoding))
             while ((str = streamDevFile.ReadLine()) != null)
             {
                 String srcSentOldStr = str;
@@ -242,9 +242,6 @@ namespace PhraZ
                 RefSent currentSentRef = new RefSent(strRefsList.ToArray(), shortestRefLen);
                 sentList.Add(new DevSent(srcSentOldStr, srcSentParsedStr, currentSentRef));
             }
-
-            streamDevFile.Close();
-            streamDevFile = null;
         }
 
         /// <summary>

@@ -123,12 +123,17 @@ namespace PhraZ
             LRM--;
             if (SmtModel.inputType == InputType.LATTICE && SmtModel.isUsePathCost)
             // 1. CE-LATTICE-PC
-            // do nothing
+            // 4. CE-LATTICE-PC-UCL
             {
+                if (!SmtModel.isUseUNKCharLen)
+                {
+                    UNK_CHAR_LEN = -1;
+                    COUNT--;
+                    LRM--;
+                }
             }
             else if (SmtModel.inputType == InputType.LATTICE)
             // 2. CE-LATTICE-UCL
-            // 4. CE-LATTICE-PC-UCL
             {
                 LATTICE_PATH_COST = -1;
                 // Path cost is off here, so unknown-char length and the rest move down another

@@ -5,8 +5,8 @@ using System.Linq;
 namespace PhraZ
 {
     /// <summary>
-    /// A bounded min-heap on score: the root is the worst path kept, so a full heap can reject or
-    /// replace it cheaply.
+    /// A bounded max-heap on score: the root is the best path kept, and a full heap rejects or
+    /// replaces its worst leaf.
     /// </summary>
     public class HypothesisPathHeap
     {
@@ -14,7 +14,7 @@ namespace PhraZ
         public List<HypothesisPath> nBestList;
         public short count = 0; // number of hyp in heap
         int capacity;
-        public float worstScore = -float.MaxValue;
+        public float worstScore = float.MaxValue;
 
         static HypothesisPathHeap()
         {
@@ -41,11 +41,12 @@ namespace PhraZ
             hypoPathList = new HypothesisPath[capacity];
             nBestList = new List<HypothesisPath>();
             count = 0;
+            worstScore = float.MaxValue;
         }
 
         bool COMP(int i, int j)
         {
-            // True when i scores higher than j; a parent must never score higher than its
+            // True when i scores higher than j; a parent must never score lower than its
             // children.
             return hypoPathList[i].score > hypoPathList[j].score;
         }
@@ -98,7 +99,7 @@ namespace PhraZ
             {
                 int j = 2 * i + 1;
                 int k = 2 * i + 2;
-                // Picks the lower scoring child; on a tie it takes the right one.
+                // Picks the higher scoring child; on a tie it takes the right one.
                 int kid = (k < count && !COMP(j, k)) ? k : j;
 
                 if (COMP(i, kid))

@@ -26,8 +26,8 @@ namespace PhraZ
             input = Regex.Replace(input, @"[éèêë]", "e");
             input = Regex.Replace(input, @"[ÿŸ]", "y");
             input = Regex.Replace(input, @"[üÛûÙù]", "u");
-            input = Regex.Replace(input, @"[ÎÏîï]", "I");
-            input = Regex.Replace(input, @"[Ôô]", "O");
+            input = Regex.Replace(input, @"[ÎÏîï]", "i");
+            input = Regex.Replace(input, @"[Ôô]", "o");
             StringBuilder sb = new StringBuilder();
             foreach (char ch in input)
             {

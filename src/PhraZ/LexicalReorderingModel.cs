@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -91,7 +92,7 @@ namespace PhraZ
             string[] arrProb = ret.Split(new char[] { ' ' });
             // The DB values are used as stored, while the memory path takes their log; the DB must
             // therefore already hold log probabilities.
-            float[] prob = Array.ConvertAll<string, float>(arrProb, d => float.Parse(d));
+            float[] prob = Array.ConvertAll<string, float>(arrProb, d => float.Parse(d, CultureInfo.InvariantCulture));
             return prob[reoType];
         }
 
@@ -130,7 +131,8 @@ namespace PhraZ
             DateTime dtStart, dtEnd;
             dtStart = DateTime.Now;
             Console.Write("Loading lexical reordering model {0}", this.fn);
-            LoadMemoryTable(new StreamReader(new FileStream(fn, FileMode.Open), this.encoding));
+            using (StreamReader sr = new StreamReader(new FileStream(fn, FileMode.Open), this.encoding))
+                LoadMemoryTable(sr);
             dtEnd = DateTime.Now;
             Console.WriteLine(" [{0} ms]", (dtEnd - dtStart).TotalMilliseconds);
         }
@@ -161,15 +163,14 @@ namespace PhraZ
                     key = words[0];
 
                 arrProb = words[numSegInKey].Split(new char[] { ' ' });
+                if (arrProb.Length != featCnt)
+                    throw new Exception("Distortion Feature Count Mismatch!");
                 Single[] prob = new Single[featCnt];
                 for (int i = 0; i < featCnt; i++)
-                    prob[i] = (float)Math.Log(float.Parse(arrProb[i]));
+                    prob[i] = (float)Math.Log(float.Parse(arrProb[i], CultureInfo.InvariantCulture));
                 if (!rTable.ContainsKey(key))
                     rTable.Add(key, prob);		//	only keep the first entry for a key
             }
-            // Only the last line's score count is checked, after all lines have been read.
-            if (arrProb != null && arrProb.Length != featCnt)
-                throw new Exception("Distortion Feature Count Mismatch!");
             AddMetaData();
             sr.Close();
             sr = null;

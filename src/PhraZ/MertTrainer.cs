@@ -146,8 +146,8 @@ namespace PhraZ
             {
                 param[i].weight    = SmtModel.weight[i];
                 string[] minMax    = bnd[i].Split(new char[] { ':' });
-                param[i].minBound  = float.Parse(minMax[0]);
-                param[i].maxBound  = float.Parse(minMax[1]);
+                param[i].minBound  = float.Parse(minMax[0], System.Globalization.CultureInfo.InvariantCulture);
+                param[i].maxBound  = float.Parse(minMax[1], System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
@@ -308,10 +308,13 @@ namespace PhraZ
             sntDecoded = 0;
 
             Console.WriteLine();
-            // Events are recreated each round, and the array length is fixed by SmtModel.nThread
-            // when the class loads.
+            // Events are recreated each round, the old ones closed, and the array length is fixed
+            // by SmtModel.nThread when the class loads.
             for (int i = 0; i < SmtModel.nThread; i++) 
+            {
+                    doneEvent[i]?.Close();
                     doneEvent[i] = new ManualResetEvent(false);
+            }
 
             for (int i = 0; i < SmtModel.nThread; i++) 
             {                
@@ -383,7 +386,7 @@ namespace PhraZ
                 {
                     double  maxDiff       = 0;
                     int     bestMergeID   = 0;                  // default feature
-                    double  mergeValue    = 0;                  // move it w/n the feature weight range
+                    double  mergeValue    = param[bestMergeID].weight; // kept unless an interval scores above zero
 
                     for (int featDimension = 0; featDimension < NF; featDimension++)
                     {
@@ -428,16 +431,16 @@ namespace PhraZ
                             devData.sbpLen            += intersection[step1].deltaSBPwcnt;
                             devData.closestRefLen     += intersection[step1].deltaIBMwcnt;
 
-                            // Intervals starting at minBound are skipped, so a weight is never
-                            // placed on the lower bound itself.
-                            if (intersection[step1].coord - param[featDimension].minBound < 0.0001)
+                            // Entries at minBound are summed before their interval, the one up to
+                            // the first crossing, is scored.
+                            if (intersection[step1 + 1].coord - param[featDimension].minBound < 0.0001)
                                 continue;
 
-                            bleu = DevData.ComputeBLEU(devData, matchCount, totalCount, evalMetric);
-                            if (bleu > maxDiff)
+                            double lineBLEU = DevData.ComputeBLEU(devData, matchCount, totalCount, evalMetric);
+                            if (lineBLEU > maxDiff)
                             {
                                 bestMergeID       = featDimension;
-                                maxDiff           = bleu;
+                                maxDiff           = lineBLEU;
                                 // The midpoint of the interval is chosen rather than an edge, so
                                 // the new weight lies strictly inside a region of constant error.
                                 mergeValue        = (intersection[step1].coord+intersection[step1+1].coord)/2;

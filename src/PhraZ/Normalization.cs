@@ -36,7 +36,7 @@ namespace PhraZ
             isCaseSensitive = SmtModel.isCaseSensitive;
             // Padding with spaces lets the punctuation rules match at the ends of the string; case
             // is kept only when case sensitivity is on and not training.
-            string str = (isCaseSensitive == true && SmtModel.stage != Stage.Training) ? (s) : (" " + s.ToLower() + " ");
+            string str = (isCaseSensitive == true && SmtModel.stage != Stage.Training) ? (" " + s + " ") : (" " + s.ToLower() + " ");
 
             // Hyphens are glued first, so rule 3 can then split digit-hyphen pairs.
             str = HypenDeTokenizer.Run(str);

@@ -92,11 +92,13 @@ namespace PhraZ
             WordDictionary wd = new WordDictionary(SmtModel.eVocFile,
                 new UTF8Encoding());
             
-            StreamReader TM = new StreamReader(SmtModel.decodeTranslationModel);
-            StreamReader RM = new StreamReader(SmtModel.decodeRorederingModel);
-            
-            string tt = TM.ReadToEnd();
-            string rt = RM.ReadToEnd();
+            string tt, rt;
+            using (StreamReader TM = new StreamReader(SmtModel.decodeTranslationModel))
+            using (StreamReader RM = new StreamReader(SmtModel.decodeRorederingModel))
+            {
+                tt = TM.ReadToEnd();
+                rt = RM.ReadToEnd();
+            }
             
             // The input is already segmented, with words separated by spaces.
             Console.WriteLine(WebTranslation(wsSmtModel, "我们 的 飞机", tt, rt, slm, wd));

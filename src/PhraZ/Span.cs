@@ -16,7 +16,8 @@ namespace PhraZ
         {
             this.start = -1;
             this.end = -1;
-            // Only this constructor sets hashCode; spans made with (start, end) keep hashCode 0.
+            // Only this constructor sets hashCode; spans made with (start, end) keep hashCode 0,
+            // and GetHashCode computes its value from the fields.
             hashCode = GetID();
         }
         public Span Copy()
@@ -64,12 +65,12 @@ namespace PhraZ
 
         public int GetID()
         {
-            return start << 8 + end;
+            return (start << 8) + end;
         }
 
         public override int GetHashCode()
         {
-            return hashCode.GetHashCode();
+            return GetID();
         }
         public override string ToString()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Text;
 using System.IO;
@@ -113,10 +114,10 @@ namespace PhraZ
 
             var start  = DateTime.Now;
             Console.Write("Loading memory translation table {0}", fn);
-            var reader = new StreamReader(new FileStream(fn, FileMode.Open), encoding);
             string line = null, prev = null;
             IList<TranslationOption> list = null;
 
+            using (var reader = new StreamReader(new FileStream(fn, FileMode.Open), encoding))
             while ((line = reader.ReadLine()) != null)
             {
                 // Each line must have at least three " ||| " fields: source, target and scores.
@@ -125,10 +126,9 @@ namespace PhraZ
                 string e = fields[1];  // english
                 string f = fields[2];  // count and logprobs
             
-                // Only consecutive lines with the same source are grouped, so the text file must
-                // be sorted by source phrase; a repeated source that is not adjacent makes Add
-                // throw.
-                if (prev != c)  // different word
+                // Consecutive lines with the same source are grouped; a source that comes back
+                // after another joins its earlier list.
+                if (prev != c && !dictPhrase.TryGetValue(c, out list))  // different word
                 {
                     list = new List<TranslationOption>();
                     dictPhrase.Add(c, list);
@@ -137,8 +137,6 @@ namespace PhraZ
                 AddTranslationOption(list, c, e, f);
                 prev = c;
             }
-            reader.Close();
-            reader = null;
 
             // Sentence start and end markers translate to themselves, and their count features are
             // set to zero so they do not affect length penalties.
@@ -260,11 +258,11 @@ namespace PhraZ
             
             // Scores are stored as natural logs; a zero probability gives negative infinity and a
             // non-number makes Parse throw.
-            t.feature[FEATURE.TM_F2EPHR]  = (float)Math.Log(float.Parse(stat[0]));
-            t.feature[FEATURE.TM_F2ELEX]  = (float)Math.Log(float.Parse(stat[1]));
+            t.feature[FEATURE.TM_F2EPHR]  = (float)Math.Log(float.Parse(stat[0], CultureInfo.InvariantCulture));
+            t.feature[FEATURE.TM_F2ELEX]  = (float)Math.Log(float.Parse(stat[1], CultureInfo.InvariantCulture));
             
-            t.feature[FEATURE.TM_E2FPHR]  = (float)Math.Log(float.Parse(stat[2]));
-            t.feature[FEATURE.TM_E2FLEX]  = (float)Math.Log(float.Parse(stat[3]));            
+            t.feature[FEATURE.TM_E2FPHR]  = (float)Math.Log(float.Parse(stat[2], CultureInfo.InvariantCulture));
+            t.feature[FEATURE.TM_E2FLEX]  = (float)Math.Log(float.Parse(stat[3], CultureInfo.InvariantCulture));            
 
             // Generation step basics
             t.feature[FEATURE.COUNT_PHRASE] = 1.0f;

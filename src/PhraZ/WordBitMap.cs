@@ -223,8 +223,8 @@ namespace PhraZ
         }
         public override bool Equals(object obj)
         {
-            // Equality compares only hashCode values.
-            return this.hashCode == ((WordBitMap)obj).hashCode;
+            // Equality compares every position, since distinct coverages may share an ID.
+            return CompareTo((WordBitMap)obj) == 0;
         }
     }
 }

@@ -49,13 +49,11 @@ namespace PhraZ
             DateTime start = DateTime.Now;
             Console.Write("Loading target vocabulary {0,-40}", file);
 
-            StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open), encoding);
             string line;
             int w = 0;
-            while ((line = reader.ReadLine()) != null)
-                dict.Add(line, w++);
-            reader.Close();
-            reader = null;
+            using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open), encoding))
+                while ((line = reader.ReadLine()) != null)
+                    dict.Add(line, w++);
 
             DateTime end = DateTime.Now;
             Console.WriteLine("[{0} ms]", (end - start).TotalMilliseconds);

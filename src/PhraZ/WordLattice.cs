@@ -37,10 +37,10 @@ namespace PhraZ
             Match m = fielderSplit.Match(arc);
             // A mismatch is only reported; parsing continues and the Parse calls below then throw
             // on the empty groups.
-            if (m.Groups.Count != 4)
+            if (!m.Success)
                 Console.Error.WriteLine("Syntax Error when parsing word lattice arc :\n{0}", arc);
             this.label = m.Groups[1].Value;
-            this.cost = double.Parse(m.Groups[2].Value);
+            this.cost = double.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
             this.dist2next = int.Parse(m.Groups[3].Value);
             this.start = start;
             this.end = start + dist2next;

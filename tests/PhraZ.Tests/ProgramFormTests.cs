@@ -39,6 +39,10 @@ namespace PhraZTests
             // path cost and unknown-word length weigh 1 each
             Assert.Equal(new[] { "their plane", "汽车" }, Decode(dir, "1 1 1 1 0 0 0 -1 1 1 1 1 1 1 1 1 1",
                 "-DecodeTranslationModel samples/tm/phrase-table.txt -tf lattice.txt -settings WLM-CE-LATTICE-PC -ucl"));
+            // without -ucl the path cost is the last feature before the reordering ones
+            const string weights = "1 1 1 1 0 0 0 -1 1 1 1 1 1 1 1 1";
+            Assert.Equal(new[] { "their plane", "汽车" }, Decode(dir, weights, "-DecodeTranslationModel samples/tm/phrase-table.txt" +
+                " -tf lattice.txt -settings WLM-CE-LATTICE-PC -default-WLM-CE-LATTICE-PC \"" + weights + "\""));
         }
 
         [Fact]

@@ -57,6 +57,61 @@ namespace PhraZTests
             var heap = new HypothesisPathHeap(3, hypotheses);
             heap.GetNBestPath(true);
             Assert.Equal(new float[] { -1, -2, -3 }, heap.nBestList.Select(p => p.score));
+            // the worst of the paths that filled the heap
+            Assert.Equal(-5, heap.worstScore);
+        }
+
+        [Fact]
+        public void CoveragesAndSpansCompareByTheirPositions()
+        {
+            // both get the ID 1 << 16: the first gap at 1 with position 17 covered, and the first
+            // gap at 2
+            WordBitMap far = new WordBitMap(20), near = new WordBitMap(20);
+            far.SetBit(0);
+            far.SetBit(17);
+            near.SetBit(0, 1);
+            Assert.False(far.Equals(near));
+            Assert.Equal((1 << 8) + 2, new Span(1, 2).GetID());
+            Assert.NotEqual(new Span(1, 2).GetID(), new Span(2, 1).GetID());
+            Assert.Equal(new Span(1, 2).GetHashCode(), new Span { start = 1, end = 2 }.GetHashCode());
+        }
+
+        [Fact]
+        public void CaseKeepingNormalizationSplitsAsTheLowerCaseOne()
+        {
+            Stage stage = SmtModel.stage;
+            try
+            {
+                SmtModel.stage = Stage.Testing;
+                SmtModel.isCaseSensitive = true;
+                string kept = Normalization.NormalizeEnglish("Tom's car, Bob's.");
+                SmtModel.isCaseSensitive = false;
+                Assert.Equal(Normalization.NormalizeEnglish("Tom's car, Bob's."), kept.ToLower());
+                Assert.StartsWith("Tom", kept);
+            }
+            finally
+            {
+                SmtModel.stage = stage;
+            }
+            Assert.Equal("naive role", new CtoEPostprocess().Postprocess("naïve rôle"));
+        }
+
+        [Fact]
+        public void NumbersWithADecimalPointReadTheSameUnderACommaCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var config = new AppConfig(new[] { "-b", "0.25", "-w", "0.5 1.5" });
+                Assert.Equal(0.25f, config.GetOptionFloat("b", 0));
+                Assert.Equal(new[] { 0.5f, 1.5f }, config.GetOptionFloatList("w"));
+                Assert.Equal(-0.5, new LatticeArc(0, "('我们',-0.5,1)").cost);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
