@@ -26,9 +26,11 @@ namespace PhraZTests
         [Fact]
         public void LatticesDecodeUnknownWordsAndEmptyArcs()
         {
-            Assert.Equal(new[] { "we like 汽车", "our plane" }, Decode(Helpers.Scratch(),
+            Assert.Equal(new[] { "we like 汽车", "our plane", "we like" }, Decode(Helpers.Scratch(),
                 "((('我们',0,1,<null>),),(('喜欢',0,1,<null>),),(('汽车',0,1,<null>),),)\n" +
-                "((('我们',0,1,<null>),),(('<null>',0,1,<null>),('的',0,1,<null>),),(('飞机',0,1,<null>),),)\n"));
+                "((('我们',0,1,<null>),),(('<null>',0,1,<null>),('的',0,1,<null>),),(('飞机',0,1,<null>),),)\n" +
+                // one word given two translations
+                "((('我们',0,1,we),('我们',0,1,us),),(('喜欢',0,1,<null>),),)\n"));
         }
 
         [Fact]

@@ -19,6 +19,8 @@ namespace PhraZTests
             doc.Load(Path.Combine(dir, "samples", "MERT.xml"));
             var final = (XmlElement)doc.SelectSingleNode("/Experiments/Experiment[@ID='1']/Run[@ID='1']/Final");
             Assert.Equal(14, final.GetAttribute("optWeight").Split(' ').Length);
+            // the line search scores each weight's first interval too, where the first weight ties
+            Assert.StartsWith("0.1782901 ", final.GetAttribute("optWeight"));
             string[] dev = File.ReadAllLines(Path.Combine(dir, "Translation.dev.txt"));
             Assert.Equal(5, dev.Length);
             Assert.Equal("our plane is very big", dev[0]);
@@ -44,9 +46,12 @@ namespace PhraZTests
         public void DecodeTranslatesPlainInput()
         {
             string dir = Helpers.Scratch();
+            string input = Path.Combine(dir, "samples", "data", "input.txt");
+            File.WriteAllText(input, File.ReadAllText(input).Replace("\n", "\n\n"));
             var (code, output) = Helpers.Run("PhraZConsole.exe", dir, "-mode DECODE -i input.txt");
             Assert.True(code == 0, output);
-            Assert.Equal(new[] { "our plane is very big", "they like big plane" },
+            // a blank line gets a blank translation
+            Assert.Equal(new[] { "our plane is very big", "", "they like big plane", "" },
                 File.ReadAllLines(Path.Combine(dir, "Translation.decoding.txt")));
         }
     }

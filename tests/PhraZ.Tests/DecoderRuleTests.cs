@@ -127,6 +127,58 @@ namespace PhraZTests
             // a shorter output pays 1 - r/c; an order with no match counts as half a match
             expected = Math.Exp((Math.Log(3.0 / 3) + Math.Log(1.0 / 2) + Math.Log(0.5 / 1) + Math.Log(0.25 / 1)) / 4 + (1 - 6.0 / 3));
             Assert.Equal(expected, BLEU.Compute(data, new[] { 3, 1, 0, 0 }, new[] { 3, 2, 1, 1 }, Metric.BLEU_NIST), 6);
+            // a sentence that got no candidate adds nothing, and scoring goes on
+            data.sentList.Add(new DevSent("我们"));
+            int nUpdate = -1;
+            BLEU.Compute(data, Metric.BLEU_NIST);
+            BLEU.Compute(data, Metric.BLEU_NIST, ref nUpdate);
+            Assert.Equal(0, nUpdate);
+        }
+
+        [Fact]
+        public void SearchStatesCompareAndHashByTheirPositions()
+        {
+            // both get the ID 1 << 16: the first gap at 1 with position 17 covered, and the first
+            // gap at 2
+            CoverageVector far = new CoverageVector(20), near = new CoverageVector(20);
+            far.SetBit(0);
+            far.SetBit(17);
+            near.SetBit(0, 1);
+            Assert.False(far.Equals(near));
+            Assert.Equal(new Span(1, 2).GetHashCode(), new Span { start = 1, end = 2 }.GetHashCode());
+            Assert.NotEqual(new Span(1, 2).GetHashCode(), new Span(2, 1).GetHashCode());
+            // [1-1][3-4] reached by a merge, on a copy, and by a plain shift
+            var merged = new ReorderingStack();
+            merged.ShiftReduce(new Span(1, 1));
+            merged.ShiftReduce(new Span(3, 3));
+            merged = merged.Copy();
+            merged.ShiftReduce(new Span(4, 4));
+            var shifted = new ReorderingStack();
+            shifted.ShiftReduce(new Span(1, 1));
+            shifted.ShiftReduce(new Span(3, 4));
+            Assert.Equal("[1-1][3-4]", merged.ToString());
+            Assert.True(merged.Equals(shifted));
+            Assert.Equal(shifted.hashCode, merged.hashCode);
+            Assert.NotEqual(new ReorderingStack().hashCode, shifted.hashCode);
+        }
+
+        [Fact]
+        public void NumbersWithADecimalPointReadTheSameUnderACommaCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            string table = Path.GetTempFileName();
+            File.WriteAllText(table, "我们 ||| we ||| 0.5 0.5 0.5 0.5\n");
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Assert.Equal(-0.5f, new LatticeArc(0, "('我们',-0.5,1,<null>)").Cost);
+                TranslationOption we = new TranslationModel(table).FindTranslationOptions("我们")[0];
+                Assert.Equal((float)Math.Log(0.5), we.Feature[FeatureManager.dictFeatTmpl["TM"].Start]);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         class NoRecords : DevData

@@ -72,7 +72,11 @@ namespace Rentetia.PhraZ.PhraZDecoder
          {
             DevCandidate dev = devData[i].bestDecodingCandidate;
             if (dev == null)
+            {
+               // A sentence with no candidate adds nothing to the counts.
                Console.Error.WriteLine("{0}: {1}", i, devData[i].source);
+               continue;
+            }
             for (int j = 0; j < 4; j++)
             {
                statMatch[j] += dev.nGramMatch[j];
@@ -103,7 +107,10 @@ namespace Rentetia.PhraZ.PhraZDecoder
          {
             DevCandidate dev = devData[i].bestDecodingCandidate;
             if (dev == null)
+            {
                Console.Error.WriteLine("{0}: {1}", i, devData[i].source);
+               continue;
+            }
             // Counts the sentences whose update flag is set.
             nUpdate += devData[i].update ? 1 : 0;
             for (int j = 0; j < 4; j++)

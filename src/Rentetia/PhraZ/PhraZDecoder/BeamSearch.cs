@@ -57,7 +57,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
             {
                 Span span = path[i].curSpan;
                 String source = path[i].curSrc;
-                sb.Clear();
                 sb.Append(span);
                 sb.Append(" ||| ");
                 sb.Append(source);

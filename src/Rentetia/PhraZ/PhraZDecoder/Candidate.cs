@@ -275,6 +275,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             StreamWriter sw = new StreamWriter(fn);
             foreach (DevCandidate candidate in accCandList)
             {
+                candidate.Score = 0;
                 for (int i = 0; i < candidate.featValue.Length; i++)
                     candidate.Score += candidate.featValue[i] * Model.weights[i];
 

@@ -13,8 +13,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         public bool[] coverage;////the actual data count |<- the length of source(sentence)
         
         /// <summary>
-        /// A cached compact key, refreshed by every SetBit. Equals and GetHashCode rely only on
-        /// this key.
+        /// A cached compact key, refreshed by every SetBit. GetHashCode relies only on this key.
         /// </summary>
         internal int hashCode;//added this part to distinct the different space-situation.
         internal int wordCount;
@@ -218,11 +217,11 @@ namespace Rentetia.PhraZ.PhraZDecoder
             return sb.ToString().Trim();//去掉字符串首位空格
         }
         /// <summary>
-        /// Equality compares the cached IDs only, not the arrays. This can disagree with CompareTo.
+        /// Equality compares the arrays, since distinct coverages may share an ID.
         /// </summary>
         public override bool Equals(object obj)
         {
-            return hashCode == ((CoverageVector)obj).hashCode;
+            return CompareTo((CoverageVector)obj) == 0;
         }
     }
 }

@@ -141,6 +141,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         
         public Decoder(TransData data)
 		{
+            Decoder.ShowRegularErrorMessage -= new ShowMessageHandler(MessageManager.ShowRegularMessage);
             Decoder.ShowRegularErrorMessage += new ShowMessageHandler(MessageManager.ShowRegularMessage);
 
             Data = data;
@@ -155,7 +156,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 			startTime = DateTime.Now;
 			finishedCnt = 0;
 
-			for (int i = 0; i < Model.NTHREAD; i++) doneEvent[i] = new ManualResetEvent(false);
+			for (int i = 0; i < Model.NTHREAD; i++) { doneEvent[i]?.Close(); doneEvent[i] = new ManualResetEvent(false); }
 			
 			for (int i = 0; i < Model.NTHREAD; i++)
 			{

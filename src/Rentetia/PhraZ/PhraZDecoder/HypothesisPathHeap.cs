@@ -61,6 +61,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 		{
 			this.elemList = new HypothesisPath[capacity];
 			this.nBestDerivation = new List<HypothesisPath>();
+			nBestDict.Clear();
 			count = 0;
 		}
 		public void CreateNextPath(HypothesisPath hp)

@@ -70,7 +70,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             catch
             {
                 // Any binding failure ends here, and ForceSegmenter is left null.
-                ShowFaltalErrorMessage(this, MessageManager.GetMessage("LM_CS-1"));
+                ShowFaltalErrorMessage?.Invoke(this, MessageManager.GetMessage("LM_CS-1"));
             }
         }
 

@@ -53,8 +53,8 @@ namespace Rentetia.PhraZ.PhraZDecoder
             // A syntax error is only reported, and parsing continues with whatever matched.
             if (m.Groups.Count != 5) Console.Error.WriteLine("Syntax Error when parsing word lattice arc :\n{0}", strArc);
             Label = m.Groups[1].Value;
-            // float.Parse uses the current culture's decimal separator.
-            Cost = float.Parse(m.Groups[2].Value);
+            // Costs are written with a decimal point, whatever the machine's culture.
+            Cost = float.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture);
             Dist2next = int.Parse(m.Groups[3].Value);
             Translation = m.Groups[4].Value;
             Start = start;

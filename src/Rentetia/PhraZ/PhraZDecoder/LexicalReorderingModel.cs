@@ -61,13 +61,13 @@ namespace Rentetia.PhraZ.PhraZDecoder
         public void LoadFromASCIIFile(string fn)
         {
             DateTime d1 = DateTime.Now;
-            StreamReader sr = new StreamReader(new FileStream(fn, FileMode.Open), Model.ENCODING);
             rTable = new Dictionary<string, float[]>();
             string line = null;
             string key = null;
             string[] t = null;
             string[] fields = null;
 
+            using (StreamReader sr = new StreamReader(new FileStream(fn, FileMode.Open), Model.ENCODING))
             while ((line = sr.ReadLine()) != null)
             {
                 fields = line.Split(sep, StringSplitOptions.None);
@@ -76,16 +76,14 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 else
                     key = fields[0];
                 t = fields[sideCnt].Split(new char[] { ' ' });
+                if (t.Length != featCnt)
+                    throw new Exception("Distortion Feature Count Mismatch!");
                 float[] vals = new float[featCnt];
                 for (int i = 0; i < featCnt; i++)
-                    vals[i] = (float)Math.Log(float.Parse(t[i]));
+                    vals[i] = (float)Math.Log(float.Parse(t[i], System.Globalization.CultureInfo.InvariantCulture));
                 if (!rTable.ContainsKey(key))
                     rTable.Add(key, vals);
             }
-            // Checks only the last line's column count, and only after all lines have been parsed.
-            if (t != null && t.Length != featCnt)
-                throw new Exception("Distortion Feature Count Mismatch!");
-            sr.Dispose();
         }
 
         public delegate float GetProbDelegate(string key, int reoType);

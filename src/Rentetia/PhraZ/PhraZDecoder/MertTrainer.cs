@@ -554,8 +554,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
 					data.sbpLen += intersection[k].deltaSBPwcnt;
 					data.closestRefLen += intersection[k].deltaIBMwcnt;
 					
-					//coordinate constraint
-					if (intersection[k].coord - param[i].minBound < 0.0001)
+					//coordinate constraint: the entries at minBound are summed before the interval
+					//up to the first crossing is scored
+					if (intersection[k + 1].coord - param[i].minBound < 0.0001)
 						continue;
 					
 					curScore = BLEU.Compute(data, nGramMatch, ngramCount, Model.METRIC);
@@ -573,8 +574,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
 				param[i].weight = temp;
 			}
 			
-			// If no direction scores above zero, maxDim stays -1 and this index throws.
-			param[maxDim].weight = maxCoord;
+			// If no direction scores above zero, maxDim stays -1 and the weights stay.
+			if (maxDim >= 0)
+				param[maxDim].weight = maxCoord;
 		}
 		
 		private void RandomizeWeights()
@@ -607,6 +609,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
                     optimizedScore = searchResults[i].score;
                 }
 			}
+			// No line search converged above zero: the round's weights stay.
+			if (maxIdx < 0)
+				return;
 			
             float[] weight = new float[FeatureManager.nFeat];
 			for (int i = 0; i < FeatureManager.nFeat; ++i) weight[i] = searchResults[maxIdx].weight[i];

@@ -58,10 +58,11 @@ namespace Rentetia.PhraZ.PhraZDecoder
         public string Segment(String input)
         {
 
-            byte[] str = enc.GetBytes(input);
-            // Output is a fixed 1000-byte buffer; unused trailing zero bytes are trimmed after
-            // decoding.
-            byte[] bytes = new byte[1000];
+            // The native routine reads up to a terminating zero byte.
+            byte[] str = enc.GetBytes(input + "\0");
+            // Output has room for a space after every input byte; unused trailing zero bytes are
+            // trimmed after decoding.
+            byte[] bytes = new byte[1000 + 2 * str.Length];
 
             SegmentSentence(str, bytes, 0);
             return enc.GetString(bytes).TrimEnd(new char[] { '\0' });

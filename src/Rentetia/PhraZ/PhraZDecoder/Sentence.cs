@@ -128,7 +128,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             // Field 0 holds the words; an optional field 1 holds the partial-translation requests.
             string[] wordsAndPTs = sent.Split(wordAndPtSep, StringSplitOptions.RemoveEmptyEntries);
             // Input words are lower-cased before lookup.
-            words = wordsAndPTs[0].ToLower().Split(wordSep, StringSplitOptions.RemoveEmptyEntries);
+            words = (wordsAndPTs.Length > 0 ? wordsAndPTs[0] : "").ToLower().Split(wordSep, StringSplitOptions.RemoveEmptyEntries);
             PartialTranslationList = new List<PartialTranslation>[Length];
             if (wordsAndPTs.Length > 1)
             {

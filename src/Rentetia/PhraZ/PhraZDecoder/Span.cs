@@ -14,8 +14,8 @@ namespace Rentetia.PhraZ.PhraZDecoder
         public int end;
 
         /// <summary>
-        /// Only the parameterless constructor fills hashCode. Spans from Span(int, int) and Copy
-        /// keep 0 here until it is set explicitly.
+        /// The constructors fill hashCode; a span whose fields change afterwards keeps the old
+        /// value here, while GetHashCode computes it from the fields.
         /// </summary>
         public int hashCode;
         /// <summary>
@@ -41,6 +41,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         {
             this.start = start;
             this.end = end;
+            hashCode = GetID();
         }
 
         public int CompareTo(Span s)
@@ -80,13 +81,12 @@ namespace Rentetia.PhraZ.PhraZDecoder
         }
         public int GetID()
         {
-            // In C#, + binds tighter than <<, so this computes start << (8 + end). For example,
-            // start 1 and end 2 give 1 << 10 = 1024.
-            return start << 8 + end;
+            // start in the high bits and end in the low 8; e.g. start 1 and end 2 give 258.
+            return (start << 8) + end;
         }
         public override int GetHashCode()
         {
-            return hashCode.GetHashCode();
+            return GetID();
         }
         public override string ToString()
         {
@@ -119,14 +119,14 @@ namespace Rentetia.PhraZ.PhraZDecoder
             return 0;
         }
         /// <summary>
-        /// XORs every span into the existing value without resetting it first, so calling it after
-        /// a merge folds the earlier hash back in.
+        /// Recomputes the value as the XOR of the spans now on the stack.
         /// </summary>
         public void GetID()
         {
+            hashCode = 0;
             foreach (Span span in stack)
             {
-                hashCode ^= span.hashCode;
+                hashCode ^= span.GetID();
             }
         }
         public override string ToString()
@@ -196,6 +196,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             if (stack.Count == 0)
             {
                 stack.Add(input);
+                hashCode ^= input.GetID();
                 return input.start + 1;
             }
             //Ordinary shift here
@@ -227,8 +228,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 default:
                     //just add the hyps onto normally
                     stack.Add(input);
-                    // An unmerged span's GetID value is XORed in. Stored spans may carry a
-                    // different hashCode, since spans built with (start, end) hold 0.
+                    // An unmerged span's GetID value is XORed in, as GetID of the stack does.
                     hashCode ^= input.GetID();
                     return diff;
             }

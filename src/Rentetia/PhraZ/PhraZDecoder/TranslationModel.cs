@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
@@ -51,37 +52,35 @@ namespace Rentetia.PhraZ.PhraZDecoder
 		public void LoadFromASCIIFile(String fn)
 		{
 			/* normal rule table loading */
-			StreamReader sr = new StreamReader(new FileStream(fn, FileMode.Open), Model.ENCODING);
 			String line = null;
 			String prev_input = null;
 			IList<TranslationOption> tOptList = null;
 			int count = 0;
 
 			String[] temp;
+			using (StreamReader sr = new StreamReader(new FileStream(fn, FileMode.Open), Model.ENCODING))
 			while ((line = sr.ReadLine()) != null)
 			{
 				temp = line.Split(barSep, StringSplitOptions.None);
 				String source = temp[0];
 				String target = temp[1];
 				String fvals = temp[2];
-				// Options for one source are grouped only if their lines are adjacent; a source
-				// reappearing after another makes Add throw on the duplicate key.
-				if (prev_input != source)
+				// Options for one source are grouped; a source reappearing after another joins its
+				// earlier list.
+				if (prev_input != source && !tOptDict.TryGetValue(source, out tOptList))
 				{
 					tOptList = new List<TranslationOption>();
 					tOptDict.Add(source, tOptList);
 				}
 
 				String[] fields_ = fvals.Split(charSep);
-				// float.Parse uses the current culture, so a decimal-comma locale misreads the
-				// scores.
-				float[] fields = Array.ConvertAll(fields_, x => float.Parse(x));
+				// Scores are written with a decimal point, whatever the machine's culture.
+				float[] fields = Array.ConvertAll(fields_, x => float.Parse(x, CultureInfo.InvariantCulture));
 				TranslationOption tOpt = new TranslationOption(source, target, this.ID, fields);
 				tOptList.Add(tOpt);
 
 				prev_input = source;
 			}
-			sr.Dispose();
 		}
 
 		public IList<TranslationOption> FindTranslationOptions(String input)
@@ -107,7 +106,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 			{
 				fields = this.split2.Split(tOptStr);
 				String[] fields1 = fields[1].Split(charSep);
-				flds = Array.ConvertAll(fields1, x => float.Parse(x));
+				flds = Array.ConvertAll(fields1, x => float.Parse(x, CultureInfo.InvariantCulture));
 				tOpt = new TranslationOption(input, fields[0], ID, flds);
 				tOptList.Add(tOpt);
 

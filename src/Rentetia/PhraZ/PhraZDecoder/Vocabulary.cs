@@ -53,17 +53,15 @@ namespace Rentetia.PhraZ.PhraZDecoder
 		public void Load(String file)
 		{
 			DateTime dt = DateTime.Now;
-			StreamReader sr = new StreamReader(new FileStream(file, FileMode.Open), Model.ENCODING);
 			String line = null;
 			int count = 0;
+			using (StreamReader sr = new StreamReader(new FileStream(file, FileMode.Open), Model.ENCODING))
 			while ((line = sr.ReadLine()) != null)
 			{
 				wordList.Add(line);
 				// Word ids are line numbers from 0; a repeated line makes Add throw.
 				dict.Add(line, count++);
 			}
-			sr.Close();
-			sr = null;
 			DateTime dt1 = DateTime.Now;
 
 		}

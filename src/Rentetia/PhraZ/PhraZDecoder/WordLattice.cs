@@ -312,9 +312,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
 			TranslationOption onePhrase = new PartialTranslationOption(source, translation);
 			Chart.PhraseChart[beg, end].Add(onePhrase);
 			onePhrase.PathCost = pathCost;
-			// Add throws if the same source word was already recorded for this span.
-			Chart.PhraseLengthChart[beg, end].Add(source, 1);
-			Chart.PhrasePathCostChart[beg, end].Add(source, pathCost);
+			// A source word already recorded for this span keeps one entry.
+			Chart.PhraseLengthChart[beg, end][source] = 1;
+			Chart.PhrasePathCostChart[beg, end][source] = pathCost;
 			for (int i = beg; i <= end; i++)
 				IsCovered[i] = true;
 		}
