@@ -312,8 +312,8 @@ namespace PhraZ
             // by SmtModel.nThread when the class loads.
             for (int i = 0; i < SmtModel.nThread; i++) 
             {
-                    doneEvent[i]?.Close();
-                    doneEvent[i] = new ManualResetEvent(false);
+                doneEvent[i]?.Close();
+                doneEvent[i] = new ManualResetEvent(false);
             }
 
             for (int i = 0; i < SmtModel.nThread; i++) 
@@ -431,7 +431,7 @@ namespace PhraZ
                             devData.sbpLen            += intersection[step1].deltaSBPwcnt;
                             devData.closestRefLen     += intersection[step1].deltaIBMwcnt;
 
-                            // Entries at minBound are summed before their interval, the one up to
+                            // All entries at minBound are summed before the first interval, up to
                             // the first crossing, is scored.
                             if (intersection[step1 + 1].coord - param[featDimension].minBound < 0.0001)
                                 continue;
