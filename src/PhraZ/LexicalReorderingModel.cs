@@ -48,10 +48,10 @@ namespace PhraZ
                 return;
             curStage = stage;
             string filename = curStage == Stage.Training
-                ? SmtModel.devRorederingModel
+                ? SmtModel.devReorderingModel
                 : (curStage == Stage.Testing
-                    ? SmtModel.testRorederingModel
-                    : SmtModel.decodeRorederingModel);
+                    ? SmtModel.testReorderingModel
+                    : SmtModel.decodeReorderingModel);
             // fn starts null, so a null filename also returns early.
             if (filename == fn)
                 return;

@@ -28,7 +28,7 @@ namespace PhraZ
         private DevData     devData;
         private List<Intersection> intersection;
         public static List<MertResult> mrList;
-        public delegate void DecodeDelegate2(int nround, int id);
+        public delegate void DecodeDelegate(int nround, int id);
 
         public System.Xml.XmlDocument doc;
         public System.Xml.XmlElement root;

@@ -94,7 +94,7 @@ namespace PhraZ
             
             string tt, rt;
             using (StreamReader TM = new StreamReader(SmtModel.decodeTranslationModel))
-            using (StreamReader RM = new StreamReader(SmtModel.decodeRorederingModel))
+            using (StreamReader RM = new StreamReader(SmtModel.decodeReorderingModel))
             {
                 tt = TM.ReadToEnd();
                 rt = RM.ReadToEnd();

@@ -41,7 +41,7 @@ namespace PhraZ
                         RegisterNGram(gramCountOneSent, wordsInRef[start] + ' ' + wordsInRef[start + 1] + ' ' + wordsInRef[start + 2] + ' ' + wordsInRef[start + 3]);
                 }
 
-                UpdataGramCountTotal();
+                UpdateGramCountTotal();
             }
         }
 
@@ -49,7 +49,7 @@ namespace PhraZ
         /// Keeps the maximum count per n-gram. Example: "a a" in one reference and "a" in another
         /// gives "a" a limit of 2.
         /// </summary>
-        public void UpdataGramCountTotal() {
+        public void UpdateGramCountTotal() {
             IEnumerator<String> i = gramCountOneSent.Keys.GetEnumerator();
             while (i.MoveNext())//for each ngram in this ref
             {

@@ -8,7 +8,7 @@ namespace PhraZ
         /// Reordering class ids; values overlap across models, so they are offsets into the feature
         /// block of the model in use.
         /// </summary>
-        public static int M = 0, NM = 1; // Monotone, Noneomonotone
+        public static int M = 0, NM = 1; // Monotone, Nonmonotone
         public static int S = 1, D = 2; // Swap, Discontinuous
         public static int DL = 2, DR = 3; // Discontinuous Left, Discontinuous Right
         public static int R = 0, L = 1; // Right, Left

@@ -10,7 +10,7 @@ namespace PhraZ
     public class SmtModel
     {   // Static variables
         public static string mode, devFile, testFile, outputFile;
-        public static string reoOption, devRorederingModel, testRorederingModel, decodeRorederingModel;
+        public static string reoOption, devReorderingModel, testReorderingModel, decodeReorderingModel;
         public static string devTranslationModel, testTranslationModel, decodeTranslationModel;
         public static string eVocFile, eVocCharFile, lmFile, lmFileChar;
         public static string language; // Language pair
@@ -63,9 +63,9 @@ namespace PhraZ
 
             // Reordering Model
             reoOption = appConfig.GetOpt("reorderingOpt");
-            devRorederingModel = appConfig.GetOptionString("DevReorderingModel", null);
-            testRorederingModel = appConfig.GetOptionString("TestReorderingModel", null);
-            decodeRorederingModel = appConfig.GetOptionString("DecodeReorderingModel", null);
+            devReorderingModel = appConfig.GetOptionString("DevReorderingModel", null);
+            testReorderingModel = appConfig.GetOptionString("TestReorderingModel", null);
+            decodeReorderingModel = appConfig.GetOptionString("DecodeReorderingModel", null);
             devTranslationModel = appConfig.GetOptionString("DevTranslationModel", null);
             testTranslationModel = appConfig.GetOptionString("TestTranslationModel", null);
             decodeTranslationModel = appConfig.GetOptionString("DecodeTranslationModel", null);
