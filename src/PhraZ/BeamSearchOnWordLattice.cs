@@ -58,10 +58,10 @@ namespace PhraZ
                         if (t > E)
                             break;
 
-                        // 999999 is the lattice scorer's marker for a phrase end from which the
-                        // rest of the block cannot be reached.
+                        // kUNREACHABLE marks a phrase end from which the rest of the block cannot
+                        // be reached.
                         int latticeDistortion = ldScore.ComputeDistortion(t, E + 1);
-                        if (latticeDistortion == 999999)
+                        if (latticeDistortion == WordLattice.kUNREACHABLE)
                             continue; // 短语无效
 
                         // Only existence is checked here; ExpandHypoAllTopt fetches the list

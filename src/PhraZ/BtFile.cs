@@ -115,7 +115,7 @@ namespace PhraZ {
                 // The data bytes follow the key bytes directly in a leaf entry.
                 byte* pdata = (byte*) (bl+1) + bl->ksize;
                 byte[] value = new byte[bl->dsize];
-                Array.Copy(b, pdata - pb, value, 0, (long)bl->dsize);
+                Array.Copy(b, pdata - pb, value, 0, bl->dsize);
                 return value;
             }
         }
@@ -165,10 +165,10 @@ namespace PhraZ {
             unsafe {
                 fixed (byte* pb = buf) {
                     BtMeta* meta = (BtMeta*) pb;
-                    // The file must have the B-tree magic and a flags value of exactly 32,
+                    // The file must have the B-tree magic and a flags value of exactly B_NODUPS,
                     // otherwise it is closed and rejected.
                     if (meta->magic != 0x053162 /* DB_BTREEMAGIC */
-                        || meta->flags != 32) {
+                        || meta->flags != BtMeta.B_NODUPS) {
                         Close();
                         throw new IOException("Invalid file format");
                     }

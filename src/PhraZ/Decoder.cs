@@ -161,7 +161,7 @@ namespace PhraZ
                 string key = rBLEU.FirstChild.Attributes["key"].Value;
                 string value = rBLEU.FirstChild.Attributes["value"].Value;
                 SmtModel.SetFeatWeight(value);
-                float cur_bleu = float.Parse(rBLEU.Attributes["BLEU"].Value) * 100.0f;
+                float cur_bleu = float.Parse(s_rBLEU) * 100.0f;
 
                 devData = new DevData(testFile, SmtModel.isCaseSensitive);
                 DecodeMultiThreads();
@@ -189,7 +189,6 @@ namespace PhraZ
             Console.Error.WriteLine("======== Decoding ends at {0}\n", DateTime.Now);
             sw.Flush();
             sw.Close();
-            sw = null;
         }
 
         /// <summary>
@@ -256,7 +255,6 @@ namespace PhraZ
             Console.Error.WriteLine("======== Decoding ends at {0}\n", DateTime.Now);
             sw.Flush();
             sw.Close();
-            sw = null;
         }
 
         #endregion

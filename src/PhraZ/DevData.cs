@@ -267,8 +267,7 @@ namespace PhraZ
                 if (statMatch[n] != 0)
                     smoothBLEU += Math.Log((double)statMatch[n] / statNgram[n]);
             }
-            double bleu = Math.Exp(smoothBLEU / 4 + brevityPenalty);
-            return bleu;
+            return Math.Exp(smoothBLEU / 4 + brevityPenalty);
         }
 
         /// <summary>
@@ -306,10 +305,9 @@ namespace PhraZ
                 devData.sbpLen += Math.Min(transLen, devData[i].refs.shortestLen);
             }
 
-            double BLEU = metric == EvalMetric.NIST ? ComputeBLEU(devData, nGramMatch, nGramCnt, EvalMetric.NIST) :
-                          metric == EvalMetric.IBM ? ComputeBLEU(devData, nGramMatch, nGramCnt, EvalMetric.IBM) :
-                          metric == EvalMetric.SBP ? ComputeBLEU(devData, nGramMatch, nGramCnt, EvalMetric.SBP) : 0;
-            return BLEU;
+            return metric == EvalMetric.NIST ? ComputeBLEU(devData, nGramMatch, nGramCnt, EvalMetric.NIST) :
+                   metric == EvalMetric.IBM ? ComputeBLEU(devData, nGramMatch, nGramCnt, EvalMetric.IBM) :
+                   metric == EvalMetric.SBP ? ComputeBLEU(devData, nGramMatch, nGramCnt, EvalMetric.SBP) : 0;
         }
     }
 }

@@ -45,7 +45,6 @@ namespace PhraZ
                 // evicting the weakest.
                 if (h.finalScore < hypoList[0].finalScore)
                     return;
-                hypoList[0] = null;
                 hypoList[0] = h;
                 TrickleDown(0);
             }

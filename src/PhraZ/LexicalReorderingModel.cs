@@ -5,8 +5,6 @@ using System.Text;
 using System.IO;
 using System.Text.RegularExpressions;
 
-using System.Text;
-
 namespace PhraZ
 {
     /// <summary>
@@ -173,7 +171,6 @@ namespace PhraZ
             }
             AddMetaData();
             sr.Close();
-            sr = null;
         }
     }
 }

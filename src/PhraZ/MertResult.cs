@@ -41,7 +41,7 @@ namespace PhraZ {
 
         public MertResult(float[] oldWeight) { 
             this.oldWeight = new float[oldWeight.Length];
-            for (int i = 0; i < oldWeight.Length; ++i) this.oldWeight[i] = (float)oldWeight[i];
+            for (int i = 0; i < oldWeight.Length; ++i) this.oldWeight[i] = oldWeight[i];
         }
         /// <summary>
         /// The BLEU values are narrowed to float before formatting, which FormatXMLWeight then
@@ -51,7 +51,7 @@ namespace PhraZ {
             oldBLEU = (float)bleu0;
             newBLEU = (float)bleu1;
             newWeight = new float[weight.Length];
-            for (int i = 0; i < weight.Length; ++i) newWeight[i] = (float)weight[i];
+            for (int i = 0; i < weight.Length; ++i) newWeight[i] = weight[i];
         }
         public string FormatOldWeight() {
             return Utility.FormatXMLWeight(oldBLEU, oldWeight);

@@ -459,8 +459,7 @@ namespace PhraZ
                     if(Math.Abs(maxDiff - preScore) < 1e-5)        // converged
                     {
                         Console.Error.WriteLine("Convergence {0} BLEU = {1:F6} {2,16}", convergeCnt, maxDiff, ' ');
-                        SearchResult sr             =  new SearchResult((float)maxDiff, param);
-                        results.Add(sr);
+                        results.Add(new SearchResult((float)maxDiff, param));
                         convergeCnt++;
 
                         if (convergeCnt >= 5) 

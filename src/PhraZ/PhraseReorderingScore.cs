@@ -121,7 +121,6 @@ namespace PhraZ
 
         public override int GetReorderingMONO(Hypothesis h, Span s)
         {
-            WordBitMap bitmap = h.srcCoverage;
             if (h.isFinal)
                 return Score.M;
             else if (s.end + 1 != sentDim - 1 && !h.srcCoverage.GetBit(s.end + 1))
@@ -132,7 +131,6 @@ namespace PhraZ
 
         public override int GetReorderingMSD(Hypothesis h, Span s)
         {
-            WordBitMap bitmap = h.srcCoverage;
             if (h.isFinal)
                 return Score.M;
             else if (s.end + 1 != sentDim - 1 && !h.srcCoverage.GetBit(s.end + 1))
@@ -145,7 +143,6 @@ namespace PhraZ
 
         public override int GetReorderingMSLR(Hypothesis h, Span s)
         {
-            WordBitMap bitmap = h.srcCoverage;
             if (h.isFinal)
                 return Score.M;
             else if (s.end + 1 != sentDim - 1 && !h.srcCoverage.GetBit(s.end + 1))
@@ -158,7 +155,6 @@ namespace PhraZ
 
         public override int GetReorderingLR(Hypothesis h, Span s)
         {
-            WordBitMap bitmap = h.srcCoverage;
             // Final hypotheses and the monotone case both map to R; L is returned only for the
             // swap condition.
             if (h.isFinal)

@@ -41,10 +41,9 @@ namespace PhraZ
         /// </summary>
         public int ComputeHashCode(Hypothesis a)
         {
-            int hash = (a.srcCoverage.GetID())
-                     ^ (a.srcCurSpan.end)
-                     ^ (a.wBound.GetHashCode());
-            return hash;
+            return (a.srcCoverage.GetID())
+                 ^ (a.srcCurSpan.end)
+                 ^ (a.wBound.GetHashCode());
         }
         
     }
@@ -80,10 +79,9 @@ namespace PhraZ
 
         public int ComputeHashCode(Hypothesis a)
         {
-            int hash = (a.srcCoverage.GetID())
-                     ^ (a.srcCurSpan.hashCode)
-                     ^ (a.wBound.GetHashCode());
-            return hash;
+            return (a.srcCoverage.GetID())
+                 ^ (a.srcCurSpan.hashCode)
+                 ^ (a.wBound.GetHashCode());
         }
     }
 
@@ -155,10 +153,9 @@ namespace PhraZ
 
         public int ComputeHashCode(Hypothesis a)
         {
-            int hash = (a.srcCoverage.GetID())
-                     ^ (a.reoStack.hashCode)
-                     ^ (a.wBound.GetHashCode());
-            return hash;
+            return (a.srcCoverage.GetID())
+                 ^ (a.reoStack.hashCode)
+                 ^ (a.wBound.GetHashCode());
         }
     }
 
@@ -190,9 +187,8 @@ namespace PhraZ
 
         public int ComputeHashCode(Hypothesis a)
         {
-            int hash = (a.srcCoverage.GetID())
-                     ^ (a.wBound.GetHashCode());
-            return hash;
+            return (a.srcCoverage.GetID())
+                 ^ (a.wBound.GetHashCode());
         }
     }
 

@@ -112,7 +112,6 @@ namespace PhraZ
 
             nd = (InnerNode*) levelPtr[k - 2].ToPointer();
             float bow = nd[ind].bowt;
-            float re = 0.0f;
 
             l = nd[ind].link;
             h = nd[ind + 1].link - 1;
@@ -125,8 +124,7 @@ namespace PhraZ
                 if (ind >= 0)
                 {
                     nd = (InnerNode*)levelPtr[k - 1].ToPointer();
-                    re = nd[ind].prob;
-                    return re;
+                    return nd[ind].prob;
                 }
                 else
                     return bow + this.GetProb(start + 1, end, wid);
@@ -140,10 +138,7 @@ namespace PhraZ
                     int m = ((l + h) >> 1);
                     int c = fnode[m].wid - w;
                     if (c == 0)
-                    {
-                        re = fnode[m].prob;
-                        return re;
-                    }
+                        return fnode[m].prob;
                     else if (c > 0) h = m - 1;
                     else l = m + 1;
                 }

@@ -161,7 +161,6 @@ namespace PhraZ
             string         docFromDB  = null;
             string[]       dbTriplets = null;
             IList<TranslationOption> list = null;
-            string         tPair;
             string[]       fields;
 
             // Lookups come from parallel decoding threads and go through one shared database
@@ -176,8 +175,7 @@ namespace PhraZ
             foreach (var triplet in dbTriplets)
             {
                 // each entry is target@@score
-                tPair = triplet;
-                fields    = tgtScoreSep.Split(tPair);
+                fields    = tgtScoreSep.Split(triplet);
                 AddTranslationOption(list, C, fields[0], fields[1]);
             }
             return list;               

@@ -22,8 +22,7 @@ namespace PhraZ
             second %= 60;
             minute %= 60;
             // Hours are not wrapped at 24, so a span of 30 hours prints as "30:00:00".
-            string time = string.Format("{0:D2}:{1:D2}:{2:D2}", hour, minute, second); 
-            return time;
+            return string.Format("{0:D2}:{1:D2}:{2:D2}", hour, minute, second);
         }
 
         public static string FormatTimeSpan(DateTime d1, DateTime d2) {

@@ -68,8 +68,7 @@ namespace PhraZ
         /// </summary>
         public bool GetBit(int n)
         {
-            bool target = coverage[n];
-            return target;
+            return coverage[n];
         }
 
         // 将第n位置为已覆盖
@@ -151,7 +150,7 @@ namespace PhraZ
         /// </summary>
         public bool IsComplete()
         {
-            return GetWordsCnt() == size ? true : false;
+            return GetWordsCnt() == size;
         }
         /// <summary>
         /// 获得从该位置开始而已经覆盖的前后界
@@ -205,7 +204,7 @@ namespace PhraZ
 
         public override int GetHashCode()
         {
-            return this.hashCode.GetHashCode();
+            return this.hashCode;
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace PhraZ
         int nodeCnt;
         int[,] dist;
         List<LatticeArc>[,] arcBetween;
-        static int kUNREACHABLE = 999999;
+        internal static int kUNREACHABLE = 999999;
         bool[] isCrossed;
 
         private List<LatticeArc> this[int index]
@@ -109,8 +109,7 @@ namespace PhraZ
 
         public bool IsNodeCrossed(int i)
         {
-            bool ret = isCrossed[i];
-            return ret;
+            return isCrossed[i];
         }
 
         public void ReadLattice(string plfSent)
@@ -145,7 +144,7 @@ namespace PhraZ
             // relaxation cannot overflow.
             for (int i = 0; i < nodeCnt; i++)
                 for (int j = 0; j < nodeCnt; j++)
-                    dist[i, j] = kUNREACHABLE; ;
+                    dist[i, j] = kUNREACHABLE;
 
             for (int i = 0; i < nodeCnt - 1; i++)
             {
