@@ -116,7 +116,7 @@ namespace PhraZ
                 AddMetaData();
                 Console.WriteLine("Loading DB translation file {0}", fn);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 LoadMemoryTable();
             }

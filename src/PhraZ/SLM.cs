@@ -95,7 +95,7 @@ namespace PhraZ
 
             // handling inner node
             InnerNode* nd = null;
-            int ind = wid[start], idp = 0, l, h;
+            int ind = wid[start], l, h;
             // A node's children run from its link to the next node's link minus 1, so every level
             // needs one node past the last real one.
             for (int i = 1; i < k - 1; ++i)
