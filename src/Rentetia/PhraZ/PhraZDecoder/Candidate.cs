@@ -43,11 +43,11 @@ namespace Rentetia.PhraZ.PhraZDecoder
                     if (i + 3 < words.Length)
                         RegisterNGram(gramCountOneSent, words[i] + ' ' + words[i + 1] + ' ' + words[i + 2] + ' ' + words[i + 3]);
                 }
-                UpdataGramCountTotal();
+                UpdateGramCountTotal();
             }
         }
 
-        public void UpdataGramCountTotal()
+        public void UpdateGramCountTotal()
         {
             IEnumerator<string> enumerator = gramCountOneSent.Keys.GetEnumerator();
             while (enumerator.MoveNext())

@@ -185,8 +185,8 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
                 // The backoff weight belongs to the full history node, so it is read before wid is
                 // replaced by the last word's index.
-                IntPtr basePtr2 = (IntPtr)(pData + pOffset[len - 2] + 4 * (innerNodeBytes * wid + bowOffset));
-                float bow = *(float*)basePtr2;
+                IntPtr bowPtr = (IntPtr)(pData + pOffset[len - 2] + 4 * (innerNodeBytes * wid + bowOffset));
+                float bow = *(float*)bowPtr;
                 {
                     IntPtr basePtr = (IntPtr)(pData + pOffset[len - 2] + 4 * (innerNodeBytes * wid + 2));
                     IntPtr upperPtr = (IntPtr)(pData + pOffset[len - 2] + 4 * (innerNodeBytes * wid + innerNodeBytes + 2));

@@ -250,7 +250,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
     public class LexicalReorderingModelManager
     {
-        public static LexicalReorderingScorer backWardLRMWardScore;
+        public static LexicalReorderingScorer backWardLRMScore;
         public static LexicalReorderingScorer forWardLRMScore;
 
         static LexicalReorderingModelManager lrmm;
@@ -298,7 +298,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             // unknown words.
             for (int trID = 0; trID < Model.NUM_TR_MODEL; trID++)
             {
-                lrmm.arrLRM[trID] = new LexicalReorderingModel(Model.ROREDERING_MODEL_FILE[trID], trID);
+                lrmm.arrLRM[trID] = new LexicalReorderingModel(Model.REORDERING_MODEL_FILE[trID], trID);
                 lrmm.arrLRM[trID].AddMetaData();
             }
         }
@@ -343,14 +343,14 @@ namespace Rentetia.PhraZ.PhraZDecoder
             if (ReoConfig.cT == ConnectType.HIERO)
             {
                 if (ReoConfig.dT == DirectionType.BACKWARD || ReoConfig.dT == DirectionType.BIDIRECTIONAL)
-                    backWardLRMWardScore = new HieroBackwardReorderingScorer();
+                    backWardLRMScore = new HieroBackwardReorderingScorer();
                 if (ReoConfig.dT == DirectionType.FORWARD || ReoConfig.dT == DirectionType.BIDIRECTIONAL)
                     forWardLRMScore = new HieroForwardReorderingScorer();
             }
             else
             {
                 if (ReoConfig.dT == DirectionType.BACKWARD || ReoConfig.dT == DirectionType.BIDIRECTIONAL)
-                    backWardLRMWardScore = new PhraseBackWardReorderingScorer();
+                    backWardLRMScore = new PhraseBackWardReorderingScorer();
                 if (ReoConfig.dT == DirectionType.FORWARD || ReoConfig.dT == DirectionType.BIDIRECTIONAL)
                     forWardLRMScore = new PhraseForWardReorderingScorer();
             }
@@ -364,11 +364,11 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
             // Backward is set last, so for a bidirectional model the feature's offset ends up as
             // the backward offset.
-            if (backWardLRMWardScore != null)
+            if (backWardLRMScore != null)
             {
-                backWardLRMWardScore.SetStaticParameters();
-                ((LexicalReorderingModelFeature)LexicalReorderingModelFeature.staticServer).offset = backWardLRMWardScore.Offset;
-                ((LexicalReorderingModelFeature)LexicalReorderingModelFeature.staticServer).backWardLRMWardScore = backWardLRMWardScore;
+                backWardLRMScore.SetStaticParameters();
+                ((LexicalReorderingModelFeature)LexicalReorderingModelFeature.staticServer).offset = backWardLRMScore.Offset;
+                ((LexicalReorderingModelFeature)LexicalReorderingModelFeature.staticServer).backWardLRMScore = backWardLRMScore;
             }
         }
 

@@ -8,7 +8,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
     /// </summary>
     public class LexicalReorderingModelFeature : FeatureTemplateBase
     {
-        public LexicalReorderingScorer backWardLRMWardScore;
+        public LexicalReorderingScorer backWardLRMScore;
         public LexicalReorderingScorer forWardLRMScore;
         //正向特征相对反向特征的位移 用于将两个方向的特征分离开来
         public int offset;
@@ -100,9 +100,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
             float score;
 
             //LRM Backward model
-            if ((backWardLRMWardScore != null) && !oldH.isFinal)
+            if ((backWardLRMScore != null) && !oldH.isFinal)
             {
-                score = backWardLRMWardScore.CombineTranslationScore(
+                score = backWardLRMScore.CombineTranslationScore(
                             tOpt.TID, oldH, s, tOpt, ref index);
                 newH.feature[Start + index] += score;
             }

@@ -47,7 +47,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         public static string[] SRC_VOCABULARY_FILE;
         public static string[] TGT_VOCABULARY_FILE;
         public static string[] LANGUAGE_MODEL_SEGMENTER;
-        public static string[] ROREDERING_MODEL_FILE;
+        public static string[] REORDERING_MODEL_FILE;
         public static string[] TRANSLATION_MODEL_FILE;
         public static RUBINReader[] BIN_RULE_READER;
         public static bool USE_BIN_RULE = false;
@@ -84,7 +84,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         public static Metric METRIC;
 
         public static event ShowMessageHandler ShowRegularMessage;
-        public static event ShowMessageHandler ShowFaltalErrorMessage;
+        public static event ShowMessageHandler ShowFatalErrorMessage;
 
         /// <summary>
         /// Vocabularies load first and recombination last, since the recombination choice reads the
@@ -224,7 +224,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         static Model()
         {           
             ShowRegularMessage += new ShowMessageHandler(MessageManager.ShowRegularMessage);            
-            ShowFaltalErrorMessage += new ShowMessageHandler(MessageManager.ShowFatalErrorMessage); 
+            ShowFatalErrorMessage += new ShowMessageHandler(MessageManager.ShowFatalErrorMessage); 
         }
 
         /// <summary>
@@ -311,7 +311,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             ValidateParameters();
 
             TRANSLATION_MODEL_FILE = new string[NUM_TR_MODEL];
-            ROREDERING_MODEL_FILE = new string[NUM_TR_MODEL];
+            REORDERING_MODEL_FILE = new string[NUM_TR_MODEL];
             LANGUAGE_MODEL_FILE = new string[NUM_LANGUAGE_MODEL];
             TGT_VOCABULARY_FILE = new string[NUM_LANGUAGE_MODEL];
             SRC_VOCABULARY_FILE = new string[NUM_TR_MODEL];
@@ -330,7 +330,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 for (int i = 0; i < NUM_TR_MODEL; i++)
                 {
                     TRANSLATION_MODEL_FILE[i] = TR_MODEL_DIRS[i] + "\\" + DEV_TRANSLATION_MODEL_FILE_NAME;
-                    ROREDERING_MODEL_FILE[i] = TR_MODEL_DIRS[i] + "\\" + DEV_REORDERING_MODEL_FILE_NAME;
+                    REORDERING_MODEL_FILE[i] = TR_MODEL_DIRS[i] + "\\" + DEV_REORDERING_MODEL_FILE_NAME;
                 }                 
                 END = (MID == -1) ? END : MID;
             }
@@ -339,7 +339,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 for (int i = 0; i < TR_MODEL_DIRS.Length; i++)
                 {
                     TRANSLATION_MODEL_FILE[i] = TR_MODEL_DIRS[i] + "\\" + TEST_TRANSLATION_MODEL_FILE_NAME;
-                    ROREDERING_MODEL_FILE[i] = TR_MODEL_DIRS[i] + "\\" + TEST_REORDERING_MODEL_FILE_NAME;
+                    REORDERING_MODEL_FILE[i] = TR_MODEL_DIRS[i] + "\\" + TEST_REORDERING_MODEL_FILE_NAME;
                 }               
                 START = (MID == -1) ? START : MID + 1;
             }
@@ -348,7 +348,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 for (int i = 0; i < TR_MODEL_DIRS.Length; i++)
                 {
                     TRANSLATION_MODEL_FILE[i] = TR_MODEL_DIRS[i] + "\\" + DECODE_TRANSLATION_MODEL_FILE_NAME;
-                    ROREDERING_MODEL_FILE[i] = TR_MODEL_DIRS[i] + "\\" + DECODE_REORDERING_MODEL_FILE_NAME; 
+                    REORDERING_MODEL_FILE[i] = TR_MODEL_DIRS[i] + "\\" + DECODE_REORDERING_MODEL_FILE_NAME; 
                 }
             }
 
@@ -386,7 +386,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
             // When both counts exceed one they must match, because models pair up by index.
             if (NUM_LANGUAGE_MODEL > 1 && NUM_TR_MODEL > 1 && NUM_LANGUAGE_MODEL != NUM_TR_MODEL)            
-                ShowFaltalErrorMessage(this, MessageManager.GetMessage("PARAMETER_CS-6"), true);            
+                ShowFatalErrorMessage(this, MessageManager.GetMessage("PARAMETER_CS-6"), true);            
         }        
     }
 }

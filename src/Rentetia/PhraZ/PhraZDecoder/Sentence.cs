@@ -73,7 +73,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             for (int i = 0; i < words.Length; i++)
             {
                 // Longest phrase length found from position i; words inside it count as covered.
-                int sucessed = 0;
+                int longestMatch = 0;
                 sb.Remove(0, sb.Length);
                 for (int j = 1; j <= Model.MAX_PHRASELEN; j++)
                 {
@@ -88,12 +88,12 @@ namespace Rentetia.PhraZ.PhraZDecoder
                     sb.Append(words[i + j - 1]);
 
                     if (AddCommonTranslationOptions(i, i + j - 1, sb.ToString(), 0f))
-                        sucessed = j;
+                        longestMatch = j;
                 }
 
                 // Only words up to the longest match from i are marked, so a word stays unknown
                 // only when no phrase starting at it or before it covers it.
-                for (int j = i; j < i + sucessed; j++)
+                for (int j = i; j < i + longestMatch; j++)
                     IsCovered[j] = true;
             }
         }

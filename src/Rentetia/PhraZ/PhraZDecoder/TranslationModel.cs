@@ -16,8 +16,8 @@ namespace Rentetia.PhraZ.PhraZDecoder
 		/// Entries in a binary rule value are separated by "||"; each entry holds target and scores
 		/// separated by "@@".
 		/// </summary>
-		protected Regex split1 = new Regex(@"\|\|");
-		protected Regex split2 = new Regex(@"@@");
+		protected Regex valueSep = new Regex(@"\|\|");
+		protected Regex tgtScoreSep = new Regex(@"@@");
 		/// <summary>
 		/// Fields of an ASCII rule line are source, target and space-separated scores, joined by "
 		/// ||| ".
@@ -73,9 +73,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
 					tOptDict.Add(source, tOptList);
 				}
 
-				String[] fields_ = fvals.Split(charSep);
+				String[] strFields = fvals.Split(charSep);
 				// Scores are written with a decimal point, whatever the machine's culture.
-				float[] fields = Array.ConvertAll(fields_, x => float.Parse(x, CultureInfo.InvariantCulture));
+				float[] fields = Array.ConvertAll(strFields, x => float.Parse(x, CultureInfo.InvariantCulture));
 				TranslationOption tOpt = new TranslationOption(source, target, this.ID, fields);
 				tOptList.Add(tOpt);
 
@@ -97,16 +97,16 @@ namespace Rentetia.PhraZ.PhraZDecoder
 		{
 			String res = rbReader.GetValue(input);
 			if (res == null) return null;
-			String[] raw_tOpt = this.split1.Split(res);
+			String[] raw_tOpt = this.valueSep.Split(res);
 			IList<TranslationOption> tOptList = new List<TranslationOption>();
 			String[] fields;
 			float[] flds;
 			TranslationOption tOpt;
 			foreach (String tOptStr in raw_tOpt)
 			{
-				fields = this.split2.Split(tOptStr);
-				String[] fields1 = fields[1].Split(charSep);
-				flds = Array.ConvertAll(fields1, x => float.Parse(x, CultureInfo.InvariantCulture));
+				fields = this.tgtScoreSep.Split(tOptStr);
+				String[] strScores = fields[1].Split(charSep);
+				flds = Array.ConvertAll(strScores, x => float.Parse(x, CultureInfo.InvariantCulture));
 				tOpt = new TranslationOption(input, fields[0], ID, flds);
 				tOptList.Add(tOpt);
 
