@@ -107,8 +107,8 @@ namespace Rentetia.PhraZ.PhraZDecoder
             else if (s.end == cs.start - 1) //s precedes h.curHypoSpan monotonically
                 return S;
             else if (s.start > cs.start)
-                return 3;
-            return 2;
+                return DR;
+            return DL;
         }
 
         public override int GetReorderingLR(Hypothesis h, Span s)
@@ -202,7 +202,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
         public override int GetReorderingMONO(Hypothesis h, Span s)
         {
             int len = h.source.Length + 2;
-            CoverageVector cv = h.coverage;
             if (h.isFinal)
                 return M;
             else if (s.end + 1 < len - 1 && !h.coverage.GetBit(s.end + 1)) // next not covered
@@ -212,7 +211,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
         public override int GetReorderingMSD(Hypothesis h, Span s)
         {
-            CoverageVector cv = h.coverage;
             if (h.isFinal)
                 return M;
             else if (s.end + 1 < h.sentDim - 1 && !h.coverage.GetBit(s.end + 1)) // next not covered
@@ -224,7 +222,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
         public override int GetReorderingMSLR(Hypothesis h, Span s)
         {
-            CoverageVector cv = h.coverage;
             if (h.isFinal)
                 return M;
             else if (s.end + 1 < h.sentDim - 1 && !h.coverage.GetBit(s.end + 1)) // next not covered
@@ -236,8 +233,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
         public override int GetReorderingLR(Hypothesis h, Span s)
         {
-            CoverageVector cv = h.coverage;
-
             if (h.isFinal)
                 return M;
             else if (s.end + 1 < h.sentDim - 1 && !h.coverage.GetBit(s.end + 1)) // next not covered

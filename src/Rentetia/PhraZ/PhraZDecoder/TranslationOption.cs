@@ -15,9 +15,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
 		/// </summary>
 		public TranslationOption(String src, String tgt, int id = 0, float[] fields = null)
         {
-            this.Source = src; ;
-            this.Translation = tgt; ;
-            this.Feature = new float[Model.NFEAT]; ;
+            this.Source = src;
+            this.Translation = tgt;
+            this.Feature = new float[Model.NFEAT];
             this.wid = new int[Model.NUM_LANGUAGE_MODEL][];
             this.ScoreLM = new float[Model.NUM_LANGUAGE_MODEL][];
             this.TID = id;

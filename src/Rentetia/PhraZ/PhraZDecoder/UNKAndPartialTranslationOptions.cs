@@ -20,7 +20,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         /// translation instead of copied through.
         /// </summary>
         public UNKTranslationOption(string input, float pathCost = 0f)
-            : base(input, Model.ISDROPUNK ? "" : input, 0, (float[])null)
+            : base(input, Model.ISDROPUNK ? "" : input, 0, null)
         {
             PathCost = pathCost;
             TID = -2;
@@ -44,7 +44,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
     public class PartialTranslationOption : TranslationOption
     {
         public PartialTranslationOption(string input, string output)
-            : base(input, output, 0, (float[])null)
+            : base(input, output, 0, null)
         {
             TID = -3;
         }
