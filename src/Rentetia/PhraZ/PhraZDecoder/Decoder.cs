@@ -192,7 +192,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
         //Single run
         public double[] RunForSelfTesting()
         {
-            int round = 1;
             Decode();
             FinishOneDecodeCaption();
 

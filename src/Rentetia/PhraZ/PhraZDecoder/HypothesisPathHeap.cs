@@ -22,12 +22,8 @@ namespace Rentetia.PhraZ.PhraZDecoder
 			nBestDerivation = new List<HypothesisPath>(); //maybe not so good to be here
 			nBestDict = new Dictionary<string, object>();
 
-			HypothesisPath tmp;
 			foreach (Hypothesis hypothesis in hypoList)
-			{
-				tmp = new HypothesisPath(hypothesis);
-				Update(tmp);
-			}
+				Update(new HypothesisPath(hypothesis));
 		}
 
 		public IEnumerator GetEnumerator()
@@ -38,7 +34,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
 		public void GetNBestPath()
 		{
 			int noWhile = 0;
-			StreamWriter sw = null;
 
 			
 			// Stops at capacity distinct translations, an empty heap, or 100 times capacity pops,

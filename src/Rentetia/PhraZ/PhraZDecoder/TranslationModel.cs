@@ -55,7 +55,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
 			String line = null;
 			String prev_input = null;
 			IList<TranslationOption> tOptList = null;
-			int count = 0;
 
 			String[] temp;
 			using (StreamReader sr = new StreamReader(new FileStream(fn, FileMode.Open), Model.ENCODING))

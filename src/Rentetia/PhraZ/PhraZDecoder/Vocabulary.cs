@@ -52,7 +52,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
 		public void Load(String file)
 		{
-			DateTime dt = DateTime.Now;
 			String line = null;
 			int count = 0;
 			using (StreamReader sr = new StreamReader(new FileStream(file, FileMode.Open), Model.ENCODING))
@@ -62,8 +61,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
 				// Word ids are line numbers from 0; a repeated line makes Add throw.
 				dict.Add(line, count++);
 			}
-			DateTime dt1 = DateTime.Now;
-
 		}
 	}
 }
