@@ -93,14 +93,14 @@ namespace Rentetia.PhraZ.PhraZDecoder
         #region  Output decoding information here
 
         static StringWriter swCaption = new StringWriter();
-        private static event ShowMessageHandler ShowRegularErrorMessage;
+        private static event ShowMessageHandler ShowRegularMessage;
 
         public void StartOneDecodeCaption(int round, ConsoleColor color)
 		{
             using (StringWriter sw = new StringWriter()) {
                 Console.ForegroundColor = color;
 				sw.Write("Decode  {0,2}", round);
-                ShowRegularErrorMessage(this, new MessageArgs(sw.ToString()), true);
+                ShowRegularMessage(this, new MessageArgs(sw.ToString()), true);
 
                 Console.ResetColor();
             }
@@ -109,7 +109,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         //Display after Decode() finished
         public void FinishOneDecodeCaption()
 		{
-            ShowRegularErrorMessage(this, new MessageArgs(""), false);
+            ShowRegularMessage(this, new MessageArgs(""), false);
 		}
 
         #endregion
@@ -141,8 +141,8 @@ namespace Rentetia.PhraZ.PhraZDecoder
         
         public Decoder(TransData data)
 		{
-            Decoder.ShowRegularErrorMessage -= new ShowMessageHandler(MessageManager.ShowRegularMessage);
-            Decoder.ShowRegularErrorMessage += new ShowMessageHandler(MessageManager.ShowRegularMessage);
+            Decoder.ShowRegularMessage -= new ShowMessageHandler(MessageManager.ShowRegularMessage);
+            Decoder.ShowRegularMessage += new ShowMessageHandler(MessageManager.ShowRegularMessage);
 
             Data = data;
 		}

@@ -64,7 +64,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         {
             this.oldWeight = new float[oldWeight.Length];
             for (int i = 0; i < oldWeight.Length; ++i)
-                this.oldWeight[i] = (float)oldWeight[i];
+                this.oldWeight[i] = oldWeight[i];
         }
         /// <summary>
         /// bleu0 and bleu1 become the scores before and after tuning, narrowed to float.
@@ -75,7 +75,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             newScore = (float)bleu1;
             newWeight = new float[weight.Length];
             for (int i = 0; i < weight.Length; ++i)
-                newWeight[i] = (float)weight[i];
+                newWeight[i] = weight[i];
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         {
             this.path = new List<Hypothesis>();
             this.feature = new float[Model.NFEAT];
-            this.Score = (float)h.Score;
+            this.Score = h.Score;
             this.nUNK = h.nUNK;
             for (int i = 0; i < Model.NFEAT; i++)
                 this.feature[i] = h.feature[i];

@@ -161,7 +161,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 			}
 		}
 
-        private static event ShowMessageHandler ShowRegularErrorMessage;
+        private static event ShowMessageHandler ShowRegularMessage;
 		
 		public static void InitXMLLogFile() {
 			doc = new XmlDocument();
@@ -245,7 +245,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 for (int i = 0; i < param.Length; i++)
 				    sw.WriteLine("  >> param[{0,2}] = {1}", i, param[i]);
                 sw.WriteLine();
-                ShowRegularErrorMessage(this, new MessageArgs(sw.ToString()), true);
+                ShowRegularMessage(this, new MessageArgs(sw.ToString()), true);
 
                 Console.ResetColor();
             }
@@ -256,7 +256,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             using (StringWriter sw = new StringWriter()) {
                 Console.ForegroundColor = color;
 	            sw.WriteLine("MERT  {0,2}", round);
-                ShowRegularErrorMessage(this, new MessageArgs(sw.ToString()), true);
+                ShowRegularMessage(this, new MessageArgs(sw.ToString()), true);
 
                 Console.ResetColor();
             }
@@ -269,7 +269,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 sw.Write("Final weights: ");
                 for (int i = 0; i < param.Length; i++)
 				    sw.Write("{0:F4} ", param[i].weight);
-                ShowRegularErrorMessage(this, new MessageArgs(sw.ToString()), true);
+                ShowRegularMessage(this, new MessageArgs(sw.ToString()), true);
 
                 Console.ResetColor();
             }
@@ -279,11 +279,11 @@ namespace Rentetia.PhraZ.PhraZDecoder
 		{
             using (StringWriter sw = new StringWriter()) {
                 sw.Write(", optimized Score = ");
-                ShowRegularErrorMessage(this, new MessageArgs(sw.ToString()), false);
+                ShowRegularMessage(this, new MessageArgs(sw.ToString()), false);
                 StringWriter sw1 = new StringWriter();
                 Console.ForegroundColor = color;
                 sw1.Write("{0:F2}", score * 100);
-                ShowRegularErrorMessage(this, new MessageArgs(sw1.ToString()), true);
+                ShowRegularMessage(this, new MessageArgs(sw1.ToString()), true);
 
                 Console.ResetColor();
             }		    
@@ -296,11 +296,11 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 // carriage return.
                 cache = String.Format("Round {0,2}: {1,2} sentences updated, decoding score = ", nRound, nUpdated);
                 sw.Write(cache);
-                ShowRegularErrorMessage(this, new MessageArgs(sw.ToString()), false);
+                ShowRegularMessage(this, new MessageArgs(sw.ToString()), false);
                 StringWriter sw1 = new StringWriter();
                 Console.ForegroundColor = color;
                 sw1.Write("{0:F2}", score * 100);
-                ShowRegularErrorMessage(this, new MessageArgs(sw1.ToString()), false);
+                ShowRegularMessage(this, new MessageArgs(sw1.ToString()), false);
 
                 Console.ResetColor();
             }
@@ -313,7 +313,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
                 // Ends with a carriage return, so the next message overwrites this line.
                 sw.Write("        Feature {0,-2} at {1,7:F4} with Score = {2:F4}\r", maxDir, weight, maxScore);
-                ShowRegularErrorMessage(this, new MessageArgs(sw.ToString()), true);
+                ShowRegularMessage(this, new MessageArgs(sw.ToString()), true);
 
                 Console.ResetColor();
             }		    
@@ -326,7 +326,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 sw.Write("\r{0} ", cache);
                 Console.ForegroundColor = color;
                 sw.Write("Convergence {0} = {1:F4}", nConverged, maxScore);
-                ShowRegularErrorMessage(this, new MessageArgs(sw.ToString()), true);
+                ShowRegularMessage(this, new MessageArgs(sw.ToString()), true);
 
                 Console.ResetColor();
             }		    
@@ -338,7 +338,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             using (StringWriter sw = new StringWriter()) {
                 Console.ForegroundColor = color;
                 sw.WriteLine("Decode  {0,2}", round);
-                ShowRegularErrorMessage(this, new MessageArgs(sw.ToString()), true);
+                ShowRegularMessage(this, new MessageArgs(sw.ToString()), true);
 
                 Console.ResetColor();
             }
@@ -393,7 +393,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 		 /// </summary>
 		 public static void Run(Decoder d)
 		 {
-             MertTrainer.ShowRegularErrorMessage += new ShowMessageHandler(MessageManager.ShowRegularMessage);
+             MertTrainer.ShowRegularMessage += new ShowMessageHandler(MessageManager.ShowRegularMessage);
 
              MertTrainer.InitXMLLogFile();
 			 MertTrainer mert= null;
@@ -467,7 +467,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 				// envelopes would not change.
 				if (nUpdated <= 0)
 				{
-                    ShowRegularErrorMessage(this, new MessageArgs(", no update, terminated!"), true);
+                    ShowRegularMessage(this, new MessageArgs(", no update, terminated!"), true);
 					break;		
 				}
 

@@ -56,8 +56,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         {
             // A direct cast, so a non-Span argument throws InvalidCastException and null throws
             // NullReferenceException inside ==.
-            Span sObj = (Span)obj;
-            return this == sObj;
+            return this == (Span)obj;
         }
         public static bool operator <(Span s1, Span s2)
         {

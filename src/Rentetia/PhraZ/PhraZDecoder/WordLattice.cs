@@ -291,7 +291,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 					// halves.
 					AddCommonTranslationOptions(start, end, newword, size = (Chart.PhrasePathCostChart[start, mid][leftphrase] + Chart.PhrasePathCostChart[mid + 1, end][rightphrase]));
 					Chart.PhraseLengthChart[start, end][newword] = (byte)nullnum;
-					Chart.PhrasePathCostChart[start, end][newword] = (float)size;
+					Chart.PhrasePathCostChart[start, end][newword] = size;
 				}
 			}
 
