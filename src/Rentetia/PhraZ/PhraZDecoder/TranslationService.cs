@@ -20,8 +20,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         }
         public string Translate(String input)
         {
-            string res = Decoder.OnLineDecodeSentences(input);
-            return res;
+            return Decoder.OnLineDecodeSentences(input);
         }
     }
 
