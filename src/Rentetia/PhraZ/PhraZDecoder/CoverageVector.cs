@@ -156,7 +156,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         public bool IsComplete()
         {
             // Complete only when every position, including 0 and Size-1, has been counted.
-            return WordCount == Size ? true : false;
+            return WordCount == Size;
         }
 
         /// <summary>
