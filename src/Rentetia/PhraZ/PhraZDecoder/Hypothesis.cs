@@ -129,7 +129,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 		public override int GetHashCode()
 		{
 			//Hash(Overlap + 前T - 1 words + coverage vector)
-            return RecombinationManager.recombPred.ComputeHashCode(this).GetHashCode();
+            return RecombinationManager.recombPred.ComputeHashCode(this);
 		}
 		public void Clear()
 		{

@@ -73,10 +73,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
         /// </summary>
         public int ComputeHashCode(Hypothesis a)
         {
-            int hash = a.coverage.GetHashCode()
+            return a.coverage.GetHashCode()
                 ^ a.curSpan.end
                 ^ a.strBoundary.GetHashCode();
-            return hash;
         }
     }
 
@@ -109,10 +108,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
         /// </summary>
         public int ComputeHashCode(Hypothesis a)
         {
-            int hash = a.coverage.GetHashCode()
+            return a.coverage.GetHashCode()
                 ^ a.curSpan.hashCode
                 ^ a.strBoundary.GetHashCode();
-            return hash;
         }
     }
 
@@ -171,10 +169,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
         public int ComputeHashCode(Hypothesis a)
         {
-            int hash = a.coverage.GetHashCode()
+            return a.coverage.GetHashCode()
                 ^ a.reoStack.hashCode
                 ^ a.strBoundary.GetHashCode();
-            return hash;
         }
     }
 
@@ -203,9 +200,8 @@ namespace Rentetia.PhraZ.PhraZDecoder
         /// </summary>
         public int ComputeHashCode(Hypothesis a)
         {
-            int hash = a.coverage.GetID()
+            return a.coverage.GetID()
                 ^ a.strBoundary.GetHashCode();
-            return hash;
         }      
     }
 }

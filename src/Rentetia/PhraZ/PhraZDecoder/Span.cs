@@ -120,7 +120,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         /// <summary>
         /// Recomputes the value as the XOR of the spans now on the stack.
         /// </summary>
-        public void GetID()
+        public void UpdateHashCode()
         {
             hashCode = 0;
             foreach (Span span in stack)
@@ -139,7 +139,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         }
         public override int GetHashCode()
         {
-            return hashCode.GetHashCode();
+            return hashCode;
         }
         public override bool Equals(object obj)
         {
@@ -213,7 +213,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
                     stack.RemoveAt(stack.Count - 1);
                     temp = new Span(last.start, input.end);
                     Reduce(temp);
-                    this.GetID();
+                    this.UpdateHashCode();
                     return diff;
                 //astack <- bstack
                 case -1:       
@@ -221,13 +221,13 @@ namespace Rentetia.PhraZ.PhraZDecoder
                     stack.RemoveAt(stack.Count - 1);
                     temp = new Span(input.start, last.end);
                     Reduce(temp);
-                    this.GetID();
+                    this.UpdateHashCode();
                     return diff;
                 //error in order (or gap found)--but still running
                 default:
                     //just add the hyps onto normally
                     stack.Add(input);
-                    // An unmerged span's GetID value is XORed in, as GetID of the stack does.
+                    // An unmerged span's GetID value is XORed in, as UpdateHashCode does.
                     hashCode ^= input.GetID();
                     return diff;
             }
