@@ -355,7 +355,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
             StreamReader sr = new StreamReader(new FileStream(file, FileMode.Open), Model.ENCODING);
             int count = 0;
             string line = null;
-            List<string> references = new List<string>();
             while ((line = sr.ReadLine()) != null)
             {
                 if (count < Model.START)
@@ -364,8 +363,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
                     break;
                 else
                 {
-                    string s = line;
-                    sentList.Add(new DevSent(s));
+                    sentList.Add(new DevSent(line));
                     count++;
                 }
             }
@@ -438,7 +436,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 {
                     string refsent = BLEU.Normalize(line);
                     references.Add(refsent);
-                    int lenRef = refsent.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length; ;
+                    int lenRef = refsent.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length;
                     shortestRefLenOneSent = lenRef < shortestRefLenOneSent ? lenRef : shortestRefLenOneSent;
                 }
                 // Skipped records are still fully read, so the reader stays aligned on record

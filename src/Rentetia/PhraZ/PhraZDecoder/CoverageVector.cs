@@ -79,9 +79,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
         public bool GetBit(int n)//return some space location coverage-True/False.
         {
-            bool ret = coverage[n];
-
-            return ret;
+            return coverage[n];
         }   
         public void SetBit(int n)//set some space location coverage-True/False.
         {
@@ -206,7 +204,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
         public override int GetHashCode()
         {
-            return hashCode.GetHashCode();//这个方法返回hascode 这的hashcode是自定义属性，并非hashtable的属性
+            return hashCode;//这个方法返回hascode 这的hashcode是自定义属性，并非hashtable的属性
         }
 
         public override string ToString()
