@@ -75,7 +75,6 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
 		public HypothesisPathHeap Run()
 		{
-			DateTime dt = DateTime.Now;
 			Hypothesis h = new Hypothesis(sentDim);
 			h.SetInitHypothesis();
 			h.source = devSent.source;
@@ -97,16 +96,15 @@ namespace Rentetia.PhraZ.PhraZDecoder
 				}
 			}
 			
-			HypothesisPathHeap nBest = new HypothesisPathHeap(Model.NBEST, hStacklist[hStacklist.Length - 1].hypoList);
-			return nBest;
+			return new HypothesisPathHeap(Model.NBEST, hStacklist[hStacklist.Length - 1].hypoList);
 		}
 
         public virtual void ProcessOneHypothesis(Hypothesis h)
         {
-            int spautoStart = h.coverage.GetFirstGapPos();
+            int firstGapPos = h.coverage.GetFirstGapPos();
             // Only when every word is covered is the end marker added, and such hypotheses bypass
             // recombination so each stays an n-best candidate.
-            if (spautoStart == sentDim - 1)
+            if (firstGapPos == sentDim - 1)
             {
                 IList<TranslationOption> sentEndTOpt = null;
                 TranslationModelManager.FindTranslationOptions(0, "</s>", ref sentEndTOpt);
@@ -117,11 +115,11 @@ namespace Rentetia.PhraZ.PhraZDecoder
             }
             else
             {
-                int rightGapStart = spautoStart;
-                int localspautoEnd = h.coverage.GetRightGapClosureOf(spautoStart);
+                int rightGapStart = firstGapPos;
+                int rightGapEnd = h.coverage.GetRightGapClosureOf(firstGapPos);
                 do
                 {
-					for (int start = rightGapStart; start <= localspautoEnd; start++)
+					for (int start = rightGapStart; start <= rightGapEnd; start++)
 						for (int len = 1; len <= Model.MAX_PHRASELEN; len++)
 						{
 							int end = start + len - 1; //end is the last word
@@ -130,7 +128,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 							if (dist > Model.MAX_DISTORTION) continue;
 
 							// check phrase boundaries
-							if (end > localspautoEnd)
+							if (end > rightGapEnd)
 								break;
 
 							// find the set of translation options
@@ -139,22 +137,22 @@ namespace Rentetia.PhraZ.PhraZDecoder
 								continue;
 
 							// pruning of "distortion distance"
-							if (start != spautoStart)
+							if (start != firstGapPos)
 							{
 								// Distance from the first gap to the end of a later phrase;
 								// growing len only raises it, hence break.
-								dist = end + 1 - spautoStart;
+								dist = end + 1 - firstGapPos;
 								if (dist > Model.MAX_DISTORTION)
 									break;
 							}
 							ExpandOneHypothesisUsingSpan(h, start, end);
 						}
-					if (localspautoEnd + 1 == (sentDim - 1)) break;
+					if (rightGapEnd + 1 == (sentDim - 1)) break;
 					// Skip the covered block after this gap to find the next gap; stop if it
 					// reaches the end marker.
-					rightGapStart = h.coverage.GetRightBlockClosureOf(localspautoEnd + 1) + 1;
+					rightGapStart = h.coverage.GetRightBlockClosureOf(rightGapEnd + 1) + 1;
 					if (rightGapStart == sentDim - 1) break;
-					localspautoEnd = h.coverage.GetRightGapClosureOf(rightGapStart);
+					rightGapEnd = h.coverage.GetRightGapClosureOf(rightGapStart);
 
 				} while (true);
 			}
