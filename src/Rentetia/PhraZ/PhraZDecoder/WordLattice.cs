@@ -35,7 +35,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 		/// Splits a node's arc list at each comma that follows a closing parenthesis, so each piece
 		/// is one arc tuple.
 		/// </summary>
-		private static Regex beamDelimiter = new Regex(@"(?<=\)),");
+		private static Regex arcDelimiter = new Regex(@"(?<=\)),");
 		private static Regex RemoveMultipleSpace = new Regex (@"\s+");
 		/// <summary>
 		/// Sentinel for "no path"; used both as the initial distance and in the IsConnected test,
@@ -74,7 +74,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 			foreach (Match localMatch in localMatchList)
 			{
 				List<LatticeArc> localArcList = new List<LatticeArc>();
-				string[] localArcStringList = beamDelimiter.Split(localMatch.Value).Where(s => !(string.IsNullOrEmpty(s))).ToArray();
+				string[] localArcStringList = arcDelimiter.Split(localMatch.Value).Where(s => !(string.IsNullOrEmpty(s))).ToArray();
 				foreach (string localArcString in localArcStringList)
 					localArcList.Add(new LatticeArc(col, localArcString));
 				latticeMatrix.Add(localArcList);
