@@ -85,7 +85,7 @@ namespace PhraZ
         /// "),)", after whitespace has been removed.
         /// </summary>
         private static readonly Regex NodeDelimiter = new Regex(@"(?<=(,\()|(^\(\())(\(.+?\),)(?=(\),\()|(\),\)$))");
-        private static readonly Regex fielderDelimiter = new Regex(@"(?<=\)),");
+        private static readonly Regex arcDelimiter = new Regex(@"(?<=\)),");
 
         private List<List<LatticeArc>> latticeMatrix;
         int nodeCnt;
@@ -122,7 +122,7 @@ namespace PhraZ
             foreach (Match node in nodes)
             {
                 List<LatticeArc> nodeArcs = new List<LatticeArc>();
-                string[] arcs = fielderDelimiter.Split(node.Value).Where(s => !string.IsNullOrEmpty(s)).ToArray();
+                string[] arcs = arcDelimiter.Split(node.Value).Where(s => !string.IsNullOrEmpty(s)).ToArray();
                 foreach (string arc in arcs)
                     nodeArcs.Add(new LatticeArc(start, arc));
                 this.latticeMatrix.Add(nodeArcs);
