@@ -270,7 +270,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 			int nullnum = 0;
 			int leftwcnt = 0;
 			int rightwcnt = 0;
-			float size = 0.0f;
+			float pathCost = 0.0f;
 			string newword;
 			foreach (string leftphrase in leftPhrases.Keys)
 			{
@@ -289,9 +289,9 @@ namespace Rentetia.PhraZ.PhraZDecoder
 						continue; //check existence in the dictionary first
 					// The path cost of the combined phrase is the sum of the costs of the two
 					// halves.
-					AddCommonTranslationOptions(start, end, newword, size = (Chart.PhrasePathCostChart[start, mid][leftphrase] + Chart.PhrasePathCostChart[mid + 1, end][rightphrase]));
+					AddCommonTranslationOptions(start, end, newword, pathCost = (Chart.PhrasePathCostChart[start, mid][leftphrase] + Chart.PhrasePathCostChart[mid + 1, end][rightphrase]));
 					Chart.PhraseLengthChart[start, end][newword] = (byte)nullnum;
-					Chart.PhrasePathCostChart[start, end][newword] = size;
+					Chart.PhrasePathCostChart[start, end][newword] = pathCost;
 				}
 			}
 
