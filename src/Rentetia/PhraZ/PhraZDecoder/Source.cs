@@ -44,19 +44,18 @@ namespace Rentetia.PhraZ.PhraZDecoder
             IList<TranslationOption>[] toptList = null;
             if (!TranslationModelManager.FindTranslationOptions(phrase, ref toptList))//copy the candidate replace into toptList
                 return false;//if not find then return a bool False;
-            float fSC = float.MinValue;
+            float futureCost = float.MinValue;
             foreach (IList<TranslationOption> list in toptList)//The first coverage tractation candidate of sentence
             {
                 if (list == null) continue;   //this table has no match
                 foreach (TranslationOption opt in list)//foreach the tractation
                 {
-                    TranslationOption o = opt.SetDynamicFeatures(opt, new float[] { pathScore });
-                    Chart.PhraseChart[beg, end].Add(o);//add the new translation of candidate;//beg & end are mark record
+                    Chart.PhraseChart[beg, end].Add(opt.SetDynamicFeatures(opt, new float[] { pathScore }));//add the new translation of candidate;//beg & end are mark record
 
                 }
             }//正常逻辑为 match phrase->[tO-1],[tO-2],[tO-3]...   add 1 & 2 ...in the Trnasion model
             // Stores float.MinValue for this span. UpdateFutureScore later overwrites it.
-            Chart.FutureCostChart[beg, end] = fSC;
+            Chart.FutureCostChart[beg, end] = futureCost;
 
             return true;//unless NULL then return a bool True
         }
