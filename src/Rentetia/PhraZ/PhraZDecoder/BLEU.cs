@@ -48,8 +48,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
          normalized = normalizationRegexList[2].Replace(normalized, " $1 $2");
          normalized = normalizationRegexList[3].Replace(normalized, "$1 $2 ");
          normalized = normalizationRegexList[4].Replace(normalized, " ");
-         normalized = normalized.Trim();
-         return normalized; 
+         return normalized.Trim();
       }
 
       public static string Normalize(string s)
@@ -129,7 +128,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
       public static double Compute(DevData devData, int[] statMatch, int[] statNgram, Metric metric)
       {
-         double BrevityPenalty = 0, CountRatio = 1, BLEU;
+         double BrevityPenalty = 0, CountRatio = 1;
          switch (metric)
          {
             case Metric.BLEU_NIST:
@@ -162,8 +161,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
                logBLEU += Math.Log(1.0*statMatch[j]/statNgram[j]);
          }
          // Geometric mean of the four precisions, multiplied by exp(brevity penalty).
-         BLEU = Math.Exp(logBLEU/4+BrevityPenalty);
-         return BLEU;
+         return Math.Exp(logBLEU/4+BrevityPenalty);
       }
    }
 }
