@@ -38,11 +38,11 @@ namespace Rentetia.PhraZ.PhraZDecoder
         long[] pOffset;
         LMMode lmMode;
         int innerNodeSize;  //ARPA: (2 words(long)* 2 items) NJU:(2 words(long)+1 (int|long)+1 word(long))
-        int innerNodeBytes; //ARPA: 4 NJU:6, the inner node size in 'Int'
+        int innerNodeInts; //ARPA: 4 NJU:6, the inner node size in 'Int'
         #endregion
 
         public ForceSegmenterEventHandler ForceSegmenter;
-        public static event ShowMessageHandler ShowFaltalErrorMessage;
+        public static event ShowMessageHandler ShowFatalErrorMessage;
 
         #region Load LM
         /// <summary>
@@ -70,7 +70,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             catch
             {
                 // Any binding failure ends here, and ForceSegmenter is left null.
-                ShowFaltalErrorMessage?.Invoke(this, MessageManager.GetMessage("LM_CS-1"));
+                ShowFatalErrorMessage?.Invoke(this, MessageManager.GetMessage("LM_CS-1"));
             }
         }
 
@@ -92,8 +92,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             if (lmMode == LMMode.NJU) innerNodeSize = 24;
             else innerNodeSize = 16;
 
-            //innerNodeSize / SizeOfInt; 
-            innerNodeBytes = innerNodeSize >> 2;
+            innerNodeInts = innerNodeSize / SizeOfInt;
             #endregion
 
             #region Open File
@@ -111,7 +110,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             {
                 // MSRA stores the n-gram counts as 4-byte ints; the other variants store 8-byte
                 // longs.
-                nGram[i] = lmMode == LMMode.MSRA ? *(int*)(pData + pNg + i * 4) : *(pPtrArr + i);
+                nGram[i] = lmMode == LMMode.MSRA ? *(int*)(pData + pNg + i * SizeOfInt) : *(pPtrArr + i);
             }
             #endregion
 
@@ -120,7 +119,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             // Level 0 starts after a 12-byte header plus one long per order, e.g. nOrder 3 gives
             // 12 + 24 = 36. MSRA reads its stored offset instead.
             pOffset[0] = pNg + (nGram.Length << 3);
-            if (lmMode == LMMode.MSRA) pOffset[0] = *(uint*)(pData + 12 + 4 * nOrder); //read the offset_free
+            if (lmMode == LMMode.MSRA) pOffset[0] = *(uint*)(pData + 12 + SizeOfInt * nOrder); //read the offset_free
 
             for (int i = 1; i < pOffset.Length; i++)
             {
@@ -173,8 +172,8 @@ namespace Rentetia.PhraZ.PhraZDecoder
                 {
                     // The child range of node wid is [child(wid), child(wid+1) - 1]; an empty
                     // range means no continuation.
-                    IntPtr basePtr = (IntPtr)(pData + pOffset[n - 1] + 4 * (innerNodeBytes * wid + 2));
-                    IntPtr upperPtr = (IntPtr)(pData + pOffset[n - 1] + 4 * (innerNodeBytes * wid + innerNodeBytes + 2));
+                    IntPtr basePtr = (IntPtr)(pData + pOffset[n - 1] + SizeOfInt * (innerNodeInts * wid + 2));
+                    IntPtr upperPtr = (IntPtr)(pData + pOffset[n - 1] + SizeOfInt * (innerNodeInts * wid + innerNodeInts + 2));
                     wid = (lmMode == LMMode.NJU) ?
                         IndexSearch(*(long*)basePtr, *(long*)upperPtr - 1, wids[start + n], n)
                         : IndexSearch(*(int*)basePtr, *(int*)upperPtr - 1, wids[start + n], n);
@@ -185,11 +184,11 @@ namespace Rentetia.PhraZ.PhraZDecoder
 
                 // The backoff weight belongs to the full history node, so it is read before wid is
                 // replaced by the last word's index.
-                IntPtr bowPtr = (IntPtr)(pData + pOffset[len - 2] + 4 * (innerNodeBytes * wid + bowOffset));
+                IntPtr bowPtr = (IntPtr)(pData + pOffset[len - 2] + SizeOfInt * (innerNodeInts * wid + bowOffset));
                 float bow = *(float*)bowPtr;
                 {
-                    IntPtr basePtr = (IntPtr)(pData + pOffset[len - 2] + 4 * (innerNodeBytes * wid + 2));
-                    IntPtr upperPtr = (IntPtr)(pData + pOffset[len - 2] + 4 * (innerNodeBytes * wid + innerNodeBytes + 2));
+                    IntPtr basePtr = (IntPtr)(pData + pOffset[len - 2] + SizeOfInt * (innerNodeInts * wid + 2));
+                    IntPtr upperPtr = (IntPtr)(pData + pOffset[len - 2] + SizeOfInt * (innerNodeInts * wid + innerNodeInts + 2));
                     wid = (lmMode == LMMode.NJU) ?
                         IndexSearch(*(long*)basePtr, *(long*)upperPtr - 1, wids[start + len - 1], len - 1)
                         : IndexSearch(*(int*)basePtr, *(int*)upperPtr - 1, wids[start + len - 1], len - 1);
@@ -201,7 +200,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             }
             // Highest-order nodes are only 2 ints (word, prob), with no child index or bow;
             // IndexSearch uses the same stride.
-            float* prob = (float*)(pData + pOffset[len - 1] + 4 * ((len < nOrder ? innerNodeBytes : 2) * wid + 1));
+            float* prob = (float*)(pData + pOffset[len - 1] + SizeOfInt * ((len < nOrder ? innerNodeInts : 2) * wid + 1));
             return *prob;
         }
 
@@ -211,14 +210,14 @@ namespace Rentetia.PhraZ.PhraZDecoder
         private long IndexSearch(long low, long high, int wid, int level)
         {
             //special case
-            int stepLen = (level == nOrder - 1) ? 2 : innerNodeBytes;
+            int stepLen = (level == nOrder - 1) ? 2 : innerNodeInts;
             // low..high must hold child entries sorted by word id. An empty range (high < low)
             // returns -1 at once.
             while (low <= high)
             {
                 long mid = (low + high) / 2;
                 // The word id is the first int of each entry, and entries are stepLen ints apart.
-                int diff = *(int*)((byte*)levelPtr[level] + stepLen * mid * 4) - wid;
+                int diff = *(int*)((byte*)levelPtr[level] + stepLen * mid * SizeOfInt) - wid;
 
                 if (diff == 0) return mid;
                 else if (diff > 0) high = mid - 1;

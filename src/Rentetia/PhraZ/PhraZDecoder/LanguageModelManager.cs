@@ -16,7 +16,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
             // message.
             ShowRegularMessage += new ShowMessageHandler(MessageManager.ShowRegularMessage);
             ShowFatalErrorMessage += new ShowMessageHandler(MessageManager.ShowFatalErrorMessage);
-            LanguageModel.ShowFaltalErrorMessage += new ShowMessageHandler(MessageManager.ShowFatalErrorMessage);
+            LanguageModel.ShowFatalErrorMessage += new ShowMessageHandler(MessageManager.ShowFatalErrorMessage);
 
             // FeatureTemplates not present
             if (Array.IndexOf(Model.FEATTEMPLS, "LM") < 0)
