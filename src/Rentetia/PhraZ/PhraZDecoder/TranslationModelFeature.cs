@@ -44,7 +44,7 @@ namespace Rentetia.PhraZ.PhraZDecoder
         }
 
         /// <summary>
-        /// Set up a static instance of TranslaionModelFeature
+        /// Set up a static instance of TranslationModelFeature
         /// </summary>
         /// <param name="nFeat"></param>
         public new static void CreateAnInstanceWithNFeat(int nFeat)
